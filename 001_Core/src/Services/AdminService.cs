@@ -1,0 +1,200 @@
+using AutoMapper;
+using Core.Services.Interfaces;
+using Core.ViewModels.Admin;
+using Data.Enums;
+using Data.Models;
+using Data.UnitOfWork;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
+using System.Web;
+
+namespace Core.Services
+{
+    using Group = Data.Models.Group;
+    using User = Data.Models.User;
+    public class AdminService : Service, IAdminService
+    {
+        private readonly IUnitOfWork _unitOfWork;
+        private readonly IMapper _mapper;
+
+        public AdminService(IUnitOfWork unitOfWork, IMapper mapper)
+        {
+            _unitOfWork = unitOfWork;
+            _mapper = mapper;
+        }
+        public IList<User> List()
+        {
+            var adminsList = _unitOfWork.UserRepository.GetAdminsNotArchived();
+
+            return adminsList;
+        }
+        public User DetailsAdmin(int adminId)
+        {
+            var admin = _unitOfWork.UserRepository.Get(adminId);
+
+            return admin;
+        }
+
+        public void DeleteAccessToGroup(int adminId, int groupId)
+        {
+            var admin = _unitOfWork.UserRepository.Get(adminId);
+            var group = _unitOfWork.GroupRepository.Get(groupId);
+            admin.Group = null;
+            _unitOfWork.UserRepository.Update(admin);
+            _unitOfWork.GroupRepository.Update(group);
+            _unitOfWork.Commit();
+        }
+
+        public int AddGroupAccess(int adminId, int groupId)
+        {
+            var group = _unitOfWork.GroupRepository.Get(groupId);
+            var user = _unitOfWork.UserRepository.Get(adminId);
+            user.Group = group;
+            _unitOfWork.GroupRepository.Update(group);
+            _unitOfWork.UserRepository.Update(user);
+            _unitOfWork.Commit();
+            return adminId;
+        }
+
+        public bool ResetUserPassword(User userModel)
+        {
+            var user = _unitOfWork.UserRepository.Get(userModel.Id);
+            if (user == null)
+                return false;
+
+            try
+            {
+                MD5CryptoServiceProvider md5CryptoServiceProvider = new MD5CryptoServiceProvider();
+                var bytes = Encoding.UTF8.GetBytes(userModel.Password);
+                var hash = md5CryptoServiceProvider.ComputeHash(bytes);
+                string hashedPassword = BitConverter.ToString(hash).Replace("-", "");
+                user.Password = hashedPassword;
+                _unitOfWork.UserRepository.Update(user);
+                _unitOfWork.Commit();
+                return true;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
+
+        public User GetUserById(int userId)
+        {
+            return _unitOfWork.UserRepository.Get(userId);
+        }
+        public IList<Group> GetAllGroups()
+        {
+            return _unitOfWork.GroupRepository.GetAll().ToList();
+        }
+
+        #region Logs
+
+        private void SaveRecord(User user, string message)
+        {
+            UserLog userLog = new UserLog()
+            {
+
+                Id = Guid.NewGuid(),
+                CreateDate = DateTime.Now,
+                UserId = user.Id,
+                UserLogMessage = message
+            };
+            _unitOfWork.UserLogsRepository.Add(userLog);
+            _unitOfWork.Commit();
+        }
+
+        private User FindUser(string UserName)
+        {
+            return _unitOfWork.UserRepository.GetByLogin(UserName);
+        }
+
+        private string CreateMessageLogs(AdminUserLogsMessage userLogMessage, List<string> additionalInfo)
+        {
+            string additionalMessage = " ";
+            foreach (string info in additionalInfo)
+            {
+                additionalMessage += info + ", ";
+            }
+            additionalMessage = additionalMessage.Remove(additionalMessage.Length - 2);// usuwa niepotrzebny przecinek na końcu
+
+            return userLogMessage.ToString().Replace("_", " ") + additionalMessage;
+        }
+
+
+
+        void IAdminService.GenerateLog(string userName, AdminUserLogsMessageType messageTyp, List<string> additionalInfo)
+        {
+            User user = FindUser(userName);
+
+            switch (messageTyp)
+            {
+                case AdminUserLogsMessageType.Connection:
+                    SaveRecord(user, CreateMessageLogs(AdminUserLogsMessage.Logged_To_The_System, additionalInfo));
+                    break;
+                case AdminUserLogsMessageType.Users:
+                    SaveRecord(user, CreateMessageLogs(AdminUserLogsMessage.Added_New_User, additionalInfo));
+                    break;
+                case AdminUserLogsMessageType.Group:
+                    SaveRecord(user, CreateMessageLogs(AdminUserLogsMessage.Archived_Student, additionalInfo));
+                    break;
+                case AdminUserLogsMessageType.Register:
+                    SaveRecord(user, CreateMessageLogs(AdminUserLogsMessage.Registered, additionalInfo));
+                    break;
+            }
+        }
+
+        public IList<UserLog> GetTopUsersLogs(int takeAmount)
+        {
+            return _unitOfWork.UserLogsRepository.GetAllInOrder().Take(takeAmount).ToList();
+        }
+
+        public IList<UserLog> GetUserLogsContainingKeyWord(string searchWord)
+        {
+            return _unitOfWork.UserLogsRepository.GetAllUsersLogsContainingKeyWords(searchWord).ToList();
+        }
+
+        public void ExportToCSVFile(List<AdminGetUserLogViewModel> mapperLogs, string fileName)
+        {
+            StringWriter writer = new StringWriter();
+
+            //title
+            string line = "\"ID ucznia\",\"Imię i nazwisko ucznia\",\"Data\",\"Treść\"";
+            writer.WriteLine(line);
+
+            HttpResponse response = HttpContext.Current.Response;
+            response.ClearContent();
+            response.Clear();
+            response.Write('\uFEFF');
+
+            response.AppendHeader("Content-Disposition", "attachment;filename= " + HttpUtility.UrlEncode(fileName, Encoding.UTF8));
+            response.ContentType = "text/csv";
+
+            //Zawartość 
+            foreach (var user in mapperLogs)
+            {
+                string data = string.Format("\"{0}\",\"{1}\",\"{2}\",\"{3}\"", user.UserId, user.UserName, user.CreateDate, user.UserLogMessage);
+                writer.WriteLine(data);
+            }
+            response.Write(writer.ToString());
+            response.Flush();
+            response.End();
+        }
+
+        public IList<AdminGetUserLogViewModel> GetAllUsersLogsFromRange(DateTime fromDate, DateTime toDate)
+        {
+            toDate = new System.DateTime(toDate.Year, toDate.Month, toDate.Day, 23, 59, 59);
+            var list = _unitOfWork.UserLogsRepository.GetAllUsersLogsFromeRange(fromDate, toDate).ToList();
+
+            var mapperLogs = _mapper.Map<List<AdminGetUserLogViewModel>>(list);
+
+            return mapperLogs;
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,28 @@
+namespace Data.Migrations
+{
+    using System.CodeDom.Compiler;
+    using System.Data.Entity.Migrations;
+    using System.Data.Entity.Migrations.Infrastructure;
+    using System.Resources;
+    
+    [GeneratedCode("EntityFramework.Migrations", "6.2.0-61023")]
+    public sealed partial class ChangeDescriptionOfModule : IMigrationMetadata
+    {
+        private readonly ResourceManager Resources = new ResourceManager(typeof(ChangeDescriptionOfModule));
+        
+        string IMigrationMetadata.Id
+        {
+            get { return "202007080917579_ChangeDescriptionOfModule"; }
+        }
+        
+        string IMigrationMetadata.Source
+        {
+            get { return null; }
+        }
+        
+        string IMigrationMetadata.Target
+        {
+            get { return Resources.GetString("Target"); }
+        }
+    }
+}
