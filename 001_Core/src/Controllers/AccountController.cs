@@ -52,7 +52,7 @@ namespace Core.Controllers
                 if (user.Role.Equals("Student"))
                 {
                     List<string> logs = new List<string> { user.Login };
-                    _adminService.GenerateLog(user.Login, AdminUserLogsMessageType.Enter, logs);
+                    _adminService.GenerateLog(user.Login, AdminUserLogsMessageType.Login, logs);
                 }
 
                 return RedirectToAction("Index", "Home");
@@ -96,7 +96,7 @@ namespace Core.Controllers
             if (result)
             {
                 var lastNameLetter = viewModel.User.LastName[0];
-                return RedirectToAction("GetUserByLastNameLetter", "Student", new { lastNameLetter });
+                return RedirectToAction("GetUserByLastNameLetter", "Student", new { letter = lastNameLetter });
             }
 
             return RedirectToAction("Register", new { result = false });

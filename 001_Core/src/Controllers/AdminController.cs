@@ -1,9 +1,9 @@
 using AutoMapper;
 using Core.Authorization.Attributes;
+using AuthorizeAttribute = Core.Authorization.Attributes.AuthorizeAttribute;
 using Core.Models.Admin;
 using Core.Services.Interfaces;
 using Core.Services.Utilities;
-using Core.Validations;
 using Core.ViewModels.Admin;
 using Data.Models;
 using System.Collections.Generic;

@@ -4,6 +4,7 @@ using System.IO;
 using System.Web;
 using System.Web.Mvc;
 using Core.Authorization.Attributes;
+using AuthorizeAttribute = Core.Authorization.Attributes.AuthorizeAttribute;
 using Core.ViewModels.Excel.RegisterUsers;
 using OfficeOpenXml;
 using System.Linq;

@@ -1,7 +1,6 @@
 using AutoMapper;
 using Core.Authorization.Attributes;
-using Core.Models.Registration.Register;
-using Core.Repositories;
+using AuthorizeAttribute = Core.Authorization.Attributes.AuthorizeAttribute;
 using Core.Services.Interfaces;
 using Core.Services.Utilities;
 using Core.ViewModels.Group.AddGroup;
@@ -158,7 +157,7 @@ namespace Core.Controllers
                 TempData["error"] = "Wystąpił błąd podczas usuwania grupy";
                 // On failure List is rendered directly with an empty list instead of redirecting,
                 // so the error shows with no groups.
-                List<GroupListGroupViewModel> model = new List<GroupListGroupViewModel>();
+                var model = new GroupListGroupsWithPaginationViewModel { Groups = new List<GroupListGroupViewModel>() };
                 return View("List", model);
             }
 

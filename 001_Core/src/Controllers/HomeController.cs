@@ -1,5 +1,4 @@
 using Core.Services.Interfaces;
-using Core.ViewModels.Home;
 using System;
 using System.Web.Mvc;
 using AutoMapper;

@@ -104,7 +104,7 @@ namespace Core.Controllers
 
                 string userName = HttpContext.User.Identity.Name;
                 List<string> dataList = new List<string>() { lesson.Id.ToString(), lesson.Name.ToString(), lesson.Module.Name.ToString() };
-                _adminService.GenerateLog(userName, AdminUserLogsMessageType.StudentDisplayLesson, dataList);
+                _adminService.GenerateLog(userName, AdminUserLogsMessageType.Browse, dataList);
             }
             else
             {
@@ -138,7 +138,7 @@ namespace Core.Controllers
             Lesson lesson = _lessonService.GetLessonById(lessonId);
 
             List<string> dataList = new List<string>() { lesson.Id.ToString(), lesson.Name.ToString(), lesson.Module.Name.ToString() };
-            _adminService.GenerateLog(HttpContext.User.Identity.Name, AdminUserLogsMessageType.StudentMarkLessonAsDone, dataList);
+            _adminService.GenerateLog(HttpContext.User.Identity.Name, AdminUserLogsMessageType.Statement, dataList);
 
             return RedirectToAction("GetStudentLessons", "Lesson", new { moduleId = lesson.Module.Id });
         }

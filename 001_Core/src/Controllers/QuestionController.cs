@@ -1,5 +1,6 @@
 using AutoMapper;
 using Core.Authorization.Attributes;
+using AuthorizeAttribute = Core.Authorization.Attributes.AuthorizeAttribute;
 using Core.Services.Interfaces;
 using Core.ViewModels.Question.QuestionEditorRow;
 using System.Web.Mvc;

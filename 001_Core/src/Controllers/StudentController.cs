@@ -1,5 +1,6 @@
 using AutoMapper;
 using Core.Authorization.Attributes;
+using AuthorizeAttribute = Core.Authorization.Attributes.AuthorizeAttribute;
 using Core.Services.Interfaces;
 using Core.ViewModels.Student.Details;
 using Core.ViewModels.Student.List;

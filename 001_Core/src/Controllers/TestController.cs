@@ -1,4 +1,5 @@
 using Core.Authorization.Attributes;
+using AuthorizeAttribute = Core.Authorization.Attributes.AuthorizeAttribute;
 using Core.Authorization.Constants;
 using Core.Infrastructure;
 using Core.Services.Interfaces;
@@ -109,7 +110,7 @@ namespace Core.Controllers
             contextParams.Add(test.Module.Name.ToString());
             contextParams.Add(test.Name.ToString());
 
-            _adminService.GenerateLog(HttpContext.User.Identity.Name, AdminUserLogsMessageType.StartingTest, contextParams);
+            _adminService.GenerateLog(HttpContext.User.Identity.Name, AdminUserLogsMessageType.Test, contextParams);
             return View(model);
         }
 
@@ -224,7 +225,7 @@ namespace Core.Controllers
                 TempData["error"] = "Wystąpił błąd podczas resetowania podejścia do testu";
 
             TempData["success"] = "Pomyślnie zresetowano podejście do testu";
-            return RedirectToAction("Tests", new { userId = user.Id });
+            return RedirectToAction("Details", "Student", new { userId = user.Id });
         }
 
         [Authorize(Roles = nameof(RoleType.SuperAdmin))]
@@ -303,7 +304,7 @@ namespace Core.Controllers
             else
                 TempData["error"] = result;
 
-            return RedirectToAction("List");
+            return RedirectToAction(nameof(GetAllTests));
         }
 
         [Authorize(Roles = nameof(RoleType.SuperAdmin) + "," + nameof(RoleType.Student))]

@@ -162,6 +162,7 @@ namespace Core.Services
             var hash = md5CryptoServiceProvider.ComputeHash(bytes);
             string newPassword = BitConverter.ToString(hash).Replace("-", "");
             user.Password = newPassword;
+            user.Token = null;
             _unitOfWork.UserRepository.Update(user);
             var updateError = UpdateDatabase(_unitOfWork);
             if (updateError != string.Empty)
@@ -211,7 +212,6 @@ namespace Core.Services
                 var user = _unitOfWork.UserRepository.Get(userId);
                 if (user.Token != null && user.Token == token)
                 {
-                    DeleteToken(user);
                     return true;
                 }
             }

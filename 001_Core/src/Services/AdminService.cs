@@ -133,17 +133,17 @@ namespace Core.Services
 
             switch (messageTyp)
             {
-                case AdminUserLogsMessageType.Connection:
-                    SaveRecord(user, CreateMessageLogs(AdminUserLogsMessage.Logged_To_The_System, additionalInfo));
+                case AdminUserLogsMessageType.Login:
+                    SaveRecord(user, CreateMessageLogs(AdminUserLogsMessage.Logowanie_do_systemu, additionalInfo));
                     break;
-                case AdminUserLogsMessageType.Users:
-                    SaveRecord(user, CreateMessageLogs(AdminUserLogsMessage.Added_New_User, additionalInfo));
+                case AdminUserLogsMessageType.Browse:
+                    SaveRecord(user, CreateMessageLogs(AdminUserLogsMessage.Przeglądanie_lekcji_numer, additionalInfo));
                     break;
-                case AdminUserLogsMessageType.Group:
-                    SaveRecord(user, CreateMessageLogs(AdminUserLogsMessage.Archived_Student, additionalInfo));
+                case AdminUserLogsMessageType.Statement:
+                    SaveRecord(user, CreateMessageLogs(AdminUserLogsMessage.Potwierdzenie_oświadczenia_po_lekcji_numer, additionalInfo));
                     break;
-                case AdminUserLogsMessageType.Register:
-                    SaveRecord(user, CreateMessageLogs(AdminUserLogsMessage.Registered, additionalInfo));
+                case AdminUserLogsMessageType.Test:
+                    SaveRecord(user, CreateMessageLogs(AdminUserLogsMessage.Przystąpienie_do_testu_po_lekcji_numer, additionalInfo));
                     break;
             }
         }

@@ -292,6 +292,11 @@ namespace Core.Services
             return _unitOfWork.GroupRepository.Get(groupId);
         }
 
+        public Group GetGroupByUserId(int userId)
+        {
+            return _unitOfWork.UserRepository.Get(userId)?.Group;
+        }
+
         /// <summary>
         /// Answers to the test's questions and its attempts are removed before the test itself. The
         /// image folder is deleted before the commit in UpdateDatabase.

@@ -13,11 +13,14 @@ namespace Core.Services.Utilities.Excel.User
         public string Role { get; set; }
         public string Group { get; set; }
     }
+}
 
+namespace Core.ViewModels.Excel.RegisterUsers
+{
     /// <summary>
     /// Notfification carries the message to show whether or not registration Succeded.
     /// </summary>
-    public class RegisterUserFromExcelResult
+    public class ExcelRegisterUsersViewModel
     {
         public bool Succeded { get; set; }
         public string Notfification { get; set; }

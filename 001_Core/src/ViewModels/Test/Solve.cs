@@ -2,12 +2,12 @@ using System;
 using System.Collections.Generic;
 using Data.Models;
 
-namespace Core.Services.Utilities.Examine
+namespace Core.ViewModels.Test.Solve
 {
     /// <summary>
     /// IsChecked records the learner's choice, IsCorrect the key.
     /// </summary>
-    public class Answer
+    public class TestSolveAnswerViewModel
     {
         public long Id { get; set; }
         public string Value { get; set; }
@@ -18,28 +18,28 @@ namespace Core.Services.Utilities.Examine
     /// <summary>
     /// The constructor guarantees a non-null Answer list.
     /// </summary>
-    public class Question
+    public class TestSolveQuestionViewModel
     {
-        public long Id { get; set; }
+        public int Id { get; set; }
         public long QuestionNumber { get; set; }
         public string QuestionContent { get; set; }
-        public IList<Answer> Answer { get; set; }
+        public IList<TestSolveAnswerViewModel> Answer { get; set; }
         public Data.Models.Test Test { get; set; }
 
-        public Question()
+        public TestSolveQuestionViewModel()
         {
-            this.Answer = new List<Answer>();
+            this.Answer = new List<TestSolveAnswerViewModel>();
         }
     }
 
     /// <summary>
     /// Question is not initialised and stays null until assigned.
     /// </summary>
-    public class Test
+    public class TestSolveViewModel
     {
         public int Id { get; set; }
         public string Name { get; set; }
         public string Type { get; set; }
-        public IList<Question> Question { get; set; }
+        public IList<TestSolveQuestionViewModel> Question { get; set; }
     }
 }

@@ -1,0 +1,6 @@
+namespace Core.Services.Interfaces
+{
+    public interface IQuestionService : IService
+    {
+    }
+}

@@ -1,0 +1,120 @@
+using System.Collections.Generic;
+using System.Web.Mvc;
+using Core.ViewModels.Question.QuestionEditorRow;
+
+namespace Core.ViewModels.Test.Add
+{
+    public class TestAddTestViewModel
+    {
+        public string Name { get; set; }
+        public string Type { get; set; }
+        public List<string> TestsNames { get; set; }
+        public List<SelectListItem> ModulesNames { get; set; }
+        public List<string> GroupNames { get; set; }
+        public List<string> LessonsNames { get; set; }
+        /// <summary>
+        /// Ids of the chosen module and previous lesson, as text.
+        /// </summary>
+        public string ChosenModule { get; set; }
+        public string ChosenLesson { get; set; }
+        public List<QuestionEditorRowQuestionViewModel> Questions { get; set; }
+    }
+
+    public class TestModuleLessonsViewModel
+    {
+        public int Id { get; set; }
+        public string Name { get; set; }
+    }
+}
+
+namespace Core.ViewModels.Test.AddGroupsToTest
+{
+    public class TestAddGroupsToTestGroupViewModel
+    {
+    }
+}
+
+namespace Core.ViewModels.Test.Edit
+{
+    public class TestEditTestViewModel
+    {
+        public int Id { get; set; }
+        public string Name { get; set; }
+        public string Type { get; set; }
+        public List<string> TestsNames { get; set; }
+        public List<string> GroupNames { get; set; }
+        /// <summary>
+        /// The POST carries the chosen module id and lesson id as the first entries.
+        /// </summary>
+        public List<string> ModulesNames { get; set; }
+        public List<string> LessonsNames { get; set; }
+        public List<TestEditQuestionViewModel> Questions { get; set; }
+    }
+
+    public class TestEditQuestionViewModel
+    {
+        public string QuestionContent { get; set; }
+        public string Answer1 { get; set; }
+        public string Answer2 { get; set; }
+        public string Answer3 { get; set; }
+        public string Answer4 { get; set; }
+        public int CorrectAnswer { get; set; }
+    }
+}
+
+namespace Core.ViewModels.Test.Finish
+{
+    public class TestFinishViewModel
+    {
+        public int Points { get; set; }
+        public int QuestionsCount { get; set; }
+    }
+}
+
+namespace Core.ViewModels.Test.GetAll
+{
+    public class TestGetAllTestsWithPaginationViewModel
+    {
+        public int Page { get; set; } = 1;
+        public int PageSize { get; set; } = 15;
+        public int TotalPages { get; set; }
+        public IList<TestGetAllTestsViewModel> Tests { get; set; }
+    }
+
+    public class TestGetAllTestsViewModel
+    {
+        public int Id { get; set; }
+        public string Name { get; set; }
+        public string Type { get; set; }
+        public string ModuleName { get; set; }
+        public string PreviousLessonName { get; set; }
+    }
+}
+
+namespace Core.ViewModels.Test.List
+{
+    public class TestListViewModel
+    {
+    }
+}
+
+namespace Core.ViewModels.Test.Preview
+{
+    public class TestPreviewTestViewModel
+    {
+        public int Id { get; set; }
+        public string Name { get; set; }
+        public string Type { get; set; }
+        public List<TestPreviewQuestionViewModel> Questions { get; set; }
+    }
+
+    public class TestPreviewQuestionViewModel
+    {
+        public string QuestionContent { get; set; }
+        public string Answer1 { get; set; }
+        public string Answer2 { get; set; }
+        public string Answer3 { get; set; }
+        public string Answer4 { get; set; }
+        public int CorrectAnswer { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+#!/usr/bin/env bash
+# README's test command: builds the program, starts it with everything it needs (run.sh) on a fresh
+# database, runs the HTTP tests against it and stops what it started. Non-zero on any failure.
+set -euo pipefail
+cd "$(dirname "$(readlink -f "$0")")"
+dotnet build 001_Core/src/Core.csproj -nologo -v q
+trap './run.sh stop' EXIT
+./run.sh --no-build
+# The first request creates the database from the migrations, and the SuperAdmin, whose data is mailed.
+mysql -uroot -e 'DROP DATABASE IF EXISTS lanrevan'
+dotnet test tests/Tests.csproj -nologo
