@@ -4,6 +4,8 @@
 # Runtime files live in .run/ (git-ignored); MariaDB keeps its data in /var/lib/mysql.
 set -euo pipefail
 cd "$(dirname "$(readlink -f "$0")")"
+# Close descriptors inherited from the caller (e.g. a flock's), so the servers started below don't hold them.
+for fd in /proc/$$/fd/*; do fd=${fd##*/}; [ "$fd" -gt 2 ] && eval "exec $fd>&-"; done 2>/dev/null || true
 RUN=$PWD/.run WEB=$PWD/001_Core/src
 CMD=start BUILD=1
 for a in "$@"; do

@@ -1,4 +1,6 @@
 using System.Net;
+using System.Text;
+using System.Text.RegularExpressions;
 
 namespace Tests;
 
@@ -20,7 +22,107 @@ public class AccountTests
     {
         var site = new Site();
         var response = site.Post("/Account/Login", "/Account/Login", ("Login", Site.AdminLogin), ("Password", "wrong"));
-        Assert.Contains("result=False", response.Headers.Location!.OriginalString, StringComparison.OrdinalIgnoreCase);
+        AssertRefused(response);
         Assert.Contains("Niepoprawny login lub hasło", site.Follow(response));
+    }
+
+    [Fact]
+    public void Log_out_ends_the_session()
+    {
+        var site = Site.Admin();
+        site.Page("/Account/ChangePassword");
+        Assert.StartsWith("/Account/Login", site.Get("/Account/LogOut").Headers.Location!.OriginalString);
+        var after = site.Get("/Account/ChangePassword");
+        Assert.Equal(HttpStatusCode.Redirect, after.StatusCode);
+        Assert.StartsWith("/Account/Login", after.Headers.Location!.OriginalString);
+    }
+
+    [Fact]
+    public void Register_student_joins_group_and_opens_letter_list()
+    {
+        var admin = Site.Admin();
+        var group = Fixtures.Group(admin);
+        var login = Site.Unique("rejestr");
+        var response = admin.Post("/Account/Register", "/Account/Register", Fields(login, login + "@lanrevan.local", group.Name));
+        Assert.Equal("/Student/GetUserByLastNameLetter?letter=Z", response.Headers.Location!.OriginalString);
+        var id = Fixtures.Id("SELECT Id FROM Users WHERE Login = @l", ("@l", login));
+        Assert.Contains("userId=" + id, admin.Follow(response));
+        Assert.Equal(group.Id, Fixtures.Id("SELECT Group_Id FROM Users WHERE Id = @i", ("@i", id)));
+    }
+
+    [Fact]
+    public void Register_refuses_taken_login_or_email()
+    {
+        var admin = Site.Admin();
+        var login = Site.Unique("zajety");
+        admin.Post("/Account/Register", "/Account/Register", Fields(login, login + "@lanrevan.local", ""));
+        foreach (var (l, email) in new[] { (login, Site.Unique("inny") + "@lanrevan.local"), (Site.Unique("inny"), login + "@lanrevan.local") })
+        {
+            var response = admin.Post("/Account/Register", "/Account/Register", Fields(l, email, ""));
+            AssertRefused(response);
+            Assert.Contains("Nie udało się zarejestrować", admin.Follow(response));
+        }
+        Assert.Equal(1L, Fixtures.Scalar("SELECT COUNT(*) FROM Users WHERE Login LIKE @l OR Email LIKE @l", ("@l", login + "%")));
+    }
+
+    [Fact]
+    public void Forgotten_password_mails_a_one_time_link()
+    {
+        var admin = Site.Admin();
+        var student = Fixtures.Student(admin, Fixtures.Group(admin).Name);
+        var site = new Site();
+        var sent = site.Post("/Account/ResetPassword", "/Account/ResetPassword", ("login", student.Login));
+        Assert.DoesNotContain("Token", sent.Headers.Location!.OriginalString);
+        Assert.Contains("s" + new string('*', student.Login.Length - 1) + "@lanrevan.local", site.Follow(sent));
+
+        var link = ResetLink(student.Id);
+        var response = site.Post(link, link, ("Id", student.Id.ToString()), ("Password", "nowe123"));
+        Assert.Equal("/Account/Login", response.Headers.Location!.OriginalString);
+        Site.As(student.Login, "nowe123");
+
+        foreach (var used in new[] { link, $"/Account/ResetPasswordByUser?token=zly&userId={student.Id}" })
+        {
+            var refused = site.Get(used);
+            Assert.Equal("/Account/ResetError", refused.Headers.Location!.OriginalString);
+            Assert.Contains("nieprawidłowy lub został już użyty", site.Follow(refused));
+        }
+        var unknown = site.Post("/Account/ResetPassword", "/Account/ResetPassword", ("login", Site.Unique("nikt")));
+        AssertRefused(unknown);
+        Assert.Contains("Nie znaleziono użytkownika", site.Follow(unknown));
+    }
+
+    [Fact]
+    public void Change_password_replaces_the_old_one()
+    {
+        var admin = Site.Admin();
+        var student = Fixtures.Student(admin, Fixtures.Group(admin).Name);
+        var site = Site.As(student.Login, student.Login);
+        var response = site.Post("/Account/ChangePassword", "/Account/ChangePassword", ("Password", "zmienione1"));
+        Assert.Contains("Hasło zostało zmienione", site.Follow(response));
+        Site.As(student.Login, "zmienione1");
+        AssertRefused(new Site().Post("/Account/Login", "/Account/Login", ("Login", student.Login), ("Password", student.Login)));
+    }
+
+    static void AssertRefused(HttpResponseMessage response) =>
+        Assert.Contains("result=False", response.Headers.Location!.OriginalString, StringComparison.OrdinalIgnoreCase);
+
+    static (string, string)[] Fields(string login, string email, string group) =>
+        new[] { ("User.FirstName", "Ewa"), ("User.LastName", "Zawada"), ("User.Login", login), ("User.Password", "haslo1"),
+            ("User.Email", email), ("User.Role", "Student"), ("GroupName", group) };
+
+    /// <summary>The newest reset link mailed to the user, from the SMTP sink's log (base64 bodies).</summary>
+    static string ResetLink(int userId)
+    {
+        string link = null;
+        foreach (var mail in File.ReadAllText(Path.Combine(Site.Root, ".run/smtp.log")).Split("MESSAGE FOLLOWS"))
+        {
+            var lines = Regex.Matches(mail, "^b'(.*)'$", RegexOptions.Multiline).Select(m => m.Groups[1].Value);
+            var body = string.Concat(lines.SkipWhile(l => l != "").Where(l => Regex.IsMatch(l, "^[A-Za-z0-9+/=]+$")));
+            try { body = Encoding.UTF8.GetString(Convert.FromBase64String(body)); } catch (FormatException) { continue; }
+            var match = Regex.Match(body, $@"href=' ?(http://[^']+/Account/ResetPasswordByUser\?token=\w+&userId={userId})'");
+            if (match.Success) link = match.Groups[1].Value;
+        }
+        Assert.NotNull(link);
+        return link;
     }
 }

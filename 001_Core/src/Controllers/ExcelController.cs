@@ -128,11 +128,11 @@ namespace Core.Controllers
         [HttpGet]
         public virtual ActionResult GetTemplateToImportUsers(HttpPostedFileBase fileToImport)
         {
-            // "~" resolves against the application root, and the third argument sets the file name
-            // the browser saves.
+            // Mono's TransmitFile does not resolve "~", so the path is mapped first; the third
+            // argument sets the file name the browser saves.
             string filePath = "~/Content/excel_templates/ImportowaniUzytkownicy.xlsx";
 
-            return File(filePath, "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet", "ImportowaniUzytkownicy.xlsx");
+            return File(Server.MapPath(filePath), "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet", "ImportowaniUzytkownicy.xlsx");
         }
 
         [Authorize(Roles = "SuperAdmin, Admin")]
@@ -141,7 +141,7 @@ namespace Core.Controllers
         {
             string filePath = "~/Content/excel_templates/ImportowanyTest.xlsx";
 
-            return File(filePath, "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet", "ImportowanyTest.xlsx");
+            return File(Server.MapPath(filePath), "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet", "ImportowanyTest.xlsx");
         }
     }
 }

@@ -34,6 +34,7 @@ namespace Core.Controllers
         [Core.Authorization.Attributes.Authorize(Roles = "SuperAdmin")]
         [HttpPost]
         [ValidateAntiForgeryToken]
+        [ValidateInput(false)]
         public virtual ActionResult Edit(InstructionEditViewModel model)
         {
             var result = _instructionService.Edit(model.Content);

@@ -217,6 +217,7 @@ namespace Core.Controllers
         }
 
         [HttpPost]
+        [ValidateInput(false)]
         public ActionResult EditLesson(LessonEditLessonViewModel model)
         {
             var serviceResponse = _lessonService.EditLesson(model);

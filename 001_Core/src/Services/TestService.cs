@@ -136,8 +136,9 @@ namespace Core.Services
             // ToList hands ShuffleList a copy, which it empties, instead of the entity's own
             // collection.
             var shuffledQuestions = ShuffleList(test.Questions.ToList()).Take(Constants.NumberOfQuestionsInTest).ToList();
-            test.Questions = shuffledQuestions;
-            return test;
+            // An untracked copy carries the drawn questions: put on the tracked test, the dropped
+            // ones would be unlinked from it at the request's next commit, which fails.
+            return new Test { Id = test.Id, Name = test.Name, Type = test.Type, PreviousLessonId = test.PreviousLessonId, Module = test.Module, Questions = shuffledQuestions };
         }
 
         /// <summary>

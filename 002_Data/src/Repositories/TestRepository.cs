@@ -69,12 +69,15 @@ namespace Data.Repositories
                 .ToList();
         }
 
+        /// <summary>
+        /// Only the questions are included: a second collection makes the provider's UNION query
+        /// return SolvedTest.Result in a type its byte reader cannot read.
+        /// </summary>
         public Test GetWithDetails(int testId)
         {
             return Context.Set<Test>()
                 .Where(x => x.Id == testId)
                 .Include(x => x.Questions)
-                .Include(x => x.SolvedTests)
                 .FirstOrDefault();
         }
 

@@ -47,7 +47,7 @@ namespace Data.Repositories
         public IQueryable<UserLog> GetAllUsersLogsContainingKeyWords(string word)
         {
             return Context.Set<UserLog>()
-                .Where(s => s.UserLogMessage.Contains(word) || s.UserId.ToString().Contains(word) || s.CreateDate.ToString().Contains(word))
+                .Where(s => s.UserLogMessage.IndexOf(word) >= 0 || s.UserId.ToString().IndexOf(word) >= 0 || s.CreateDate.ToString().IndexOf(word) >= 0)
                 .OrderByDescending(t => t.CreateDate);
         }
     }

@@ -121,17 +121,20 @@ namespace Data.Repositories
         }
 
         /// <summary>
-        /// Eager-loads solved questions, solved tests and module progress so they can be read
-        /// without further queries.
+        /// Loads solved questions, solved tests and module progress, each in its own query:
+        /// included together they make one UNION query in which MySQL widens the tinyint
+        /// SolvedTest.Result, which the MySQL reader then cannot read as a byte.
         /// </summary>
         public User GetWithDetails(int studentId)
         {
-            return Context.Set<User>()
-                .Where(x => x.Id == studentId)
-                .Include(x => x.SolvedQuestions)
-                .Include(x => x.SolvedTests)
-                .Include(x => x.UserModules)
-                .FirstOrDefault();
+            var user = Context.Set<User>().FirstOrDefault(x => x.Id == studentId);
+            if (user != null)
+            {
+                Context.Entry(user).Collection(x => x.SolvedQuestions).Load();
+                Context.Entry(user).Collection(x => x.SolvedTests).Load();
+                Context.Entry(user).Collection(x => x.UserModules).Load();
+            }
+            return user;
         }
     }
 }

@@ -25,12 +25,13 @@ namespace Core.Infrastructure.AutoMapper
                 .SingleInstance();
 
             // CreateMapper is given the container's Resolve, so the converters named in
-            // ConvertUsing<T> are built through Autofac, not by AutoMapper itself.
-            builder.Register(c => c.Resolve<MapperConfiguration>().CreateMapper(c.Resolve))
+            // ConvertUsing<T> are built through Autofac, not by AutoMapper itself. The lambda's
+            // c is only valid during this resolve, so the mapper gets a context resolved from it.
+            builder.Register(c => { var context = c.Resolve<IComponentContext>(); return context.Resolve<MapperConfiguration>().CreateMapper(context.Resolve); })
                 .As<IMapper>()
                 .InstancePerLifetimeScope();
 
-            builder.Register(c => c.Resolve<MapperConfiguration>().CreateMapper(c.Resolve))
+            builder.Register(c => { var context = c.Resolve<IComponentContext>(); return context.Resolve<MapperConfiguration>().CreateMapper(context.Resolve); })
                 .As<IMapper>();
         }
     }

@@ -48,6 +48,12 @@ namespace Core.ViewModels.Test.Edit
         /// </summary>
         public List<string> ModulesNames { get; set; }
         public List<string> LessonsNames { get; set; }
+        /// <summary>
+        /// The stored module and previous lesson, offered as the form's defaults.
+        /// </summary>
+        public int? ModuleId { get; set; }
+        public string ModuleName { get; set; }
+        public int? PreviousLessonId { get; set; }
         public List<TestEditQuestionViewModel> Questions { get; set; }
     }
 

@@ -1,0 +1,136 @@
+using System.Net;
+using DocumentFormat.OpenXml.Packaging;
+using DocumentFormat.OpenXml.Spreadsheet;
+
+namespace Tests;
+
+public class ExcelTests
+{
+    /// <summary>Appends rows below the header of a downloaded template.</summary>
+    static byte[] Fill(byte[] template, params object[][] rows)
+    {
+        var stream = new MemoryStream();
+        stream.Write(template);
+        stream.Position = 0;
+        using (var doc = SpreadsheetDocument.Open(stream, true))
+        {
+            var data = doc.WorkbookPart!.WorksheetParts.First().Worksheet.GetFirstChild<SheetData>()!;
+            foreach (var row in rows)
+            {
+                var r = (uint)data.Elements<Row>().Count() + 1;
+                data.Append(new Row(row.Select((v, i) => new Cell
+                {
+                    CellReference = $"{(char)('A' + i)}{r}",
+                    CellValue = v == null ? null : v is int n ? new CellValue(n) : new CellValue((string)v),
+                    DataType = v is string ? CellValues.String : null
+                })) { RowIndex = r });
+            }
+        }
+        return stream.ToArray();
+    }
+
+    static byte[] Template(Site site, string action, string header = null)
+    {
+        var bytes = site.Get("/Excel/GetTemplateToImport" + action).Content.ReadAsByteArrayAsync().Result;
+        if (header == null) return bytes;
+        using var doc = SpreadsheetDocument.Open(new MemoryStream(bytes), false);
+        var strings = doc.WorkbookPart!.SharedStringTablePart!.SharedStringTable.Select(s => s.InnerText).ToList();
+        Assert.Equal(header, string.Join("|", doc.WorkbookPart.WorksheetParts.First().Worksheet.Descendants<Cell>().Select(c => strings[int.Parse(c.CellValue!.Text)])));
+        return bytes;
+    }
+
+    static string ImportTest(Site admin, byte[] file, bool addToExisting)
+    {
+        var response = admin.Upload("/Excel/ImportTest", "fileToImport", "test.xlsx", file, ("addToExisting", addToExisting ? "true" : "false"));
+        Assert.Equal("/Excel/ImportTest", response.Headers.Location?.OriginalString);
+        return WebUtility.HtmlDecode(admin.Follow(response));
+    }
+
+    [Fact]
+    public void Filled_users_template_registers_every_row_as_a_student_of_the_group()
+    {
+        var admin = Site.Admin();
+        var group = Fixtures.Group(admin);
+        var template = Template(admin, "Users", "Lp.|Imię|Nazwisko|Login|Hasło|Grupa|E-mail");
+        var (first, second) = (Site.Unique("xl"), Site.Unique("xl"));
+        var file = Fill(template, [1, "Anna", "Nowak", first, "haslo1", group.Name, first + "@lanrevan.local"],
+            [2, "Piotr", "Zieliński", second, "haslo2", group.Name, second + "@lanrevan.local"]);
+
+        var page = admin.Upload("/Excel/ImportUsers", "fileToImport", "users.xlsx", file).Content.ReadAsStringAsync().Result;
+        Assert.Contains($"Zarejestrowano: {first}, Użytkownik: Anna Nowak", page);
+        Assert.Contains($"Zarejestrowano: {second}", page);
+        Assert.Equal(2, Fixtures.Id("SELECT COUNT(*) FROM Users WHERE Login IN (@a, @b) AND Role = 'Student' AND Group_Id = @g",
+            ("@a", first), ("@b", second), ("@g", group.Id)));
+        Site.As(first, "haslo1");
+    }
+
+    [Fact]
+    public void Users_import_saves_none_when_a_row_is_refused_and_rejects_other_files()
+    {
+        var admin = Site.Admin();
+        Assert.DoesNotContain("Wynik importu", admin.Page("/Excel/ImportUsers"));
+        var (fresh, noMail) = (Site.Unique("xl"), Site.Unique("xl"));
+        var file = Fill(Template(admin, "Users"), [1, "Anna", "Nowak", fresh, "h", "", fresh + "@lanrevan.local"],
+            [2, "Jan", "Taki", Site.AdminLogin, "h", "", "a@lanrevan.local"], [3, "Ewa", "Bez", noMail, "h", "", null]);
+
+        var page = admin.Upload("/Excel/ImportUsers", "fileToImport", "users.xlsx", file).Content.ReadAsStringAsync().Result;
+        Assert.Contains($"Zarejestrowano: {fresh}", page);
+        Assert.Contains($"Login zajęty: {Site.AdminLogin}, Użytkownik: Jan Taki", page);
+        Assert.Contains($"Login zajęty: {noMail}", page);
+        Assert.Equal(0, Fixtures.Id("SELECT COUNT(*) FROM Users WHERE Login IN (@a, @b)", ("@a", fresh), ("@b", noMail)));
+
+        foreach (var (name, content) in new[] { ("users.txt", file), ("broken.xlsx", "nie excel"u8.ToArray()) })
+            Assert.Contains("Niedopuszczalna wartość", admin.Upload("/Excel/ImportUsers", "fileToImport", name, content).Content.ReadAsStringAsync().Result);
+    }
+
+    [Fact]
+    public void Filled_test_template_creates_a_test_and_adds_questions_to_it_only_when_asked()
+    {
+        var admin = Site.Admin();
+        var group = Fixtures.Group(admin).Name;
+        var module = Fixtures.Module(admin, group);
+        var lesson = Fixtures.Lesson(admin, group, module.Id);
+        var template = Template(admin, "Test",
+            "Nazwa testu|Poprzedzająca lekcja|Moduł|Pytanie|Odpowiedź 1|Odpowiedź 2|Odpowiedź 3|Odpowiedź 4|Poprawna odpowiedź");
+        var name = Site.Unique("Test ");
+        object[] Row(string question, int correct) => [name, lesson.Name, module.Name, question, "a", "b", "c", "d", correct];
+
+        Assert.Contains("Dodano test/testy!", ImportTest(admin, Fill(template, Row("P1", 2), Row("P2", 4)), false));
+        var id = Fixtures.Id("SELECT Id FROM Tests WHERE Name = @n AND Module_Id = @m AND PreviousLessonId = @l", ("@n", name), ("@m", module.Id), ("@l", lesson.Id));
+        Assert.Equal(4, Fixtures.Id("SELECT CorrectAnswer FROM Questions WHERE Test_Id = @t AND QuestionContent = 'P2'", ("@t", id)));
+
+        var again = Fill(template, Row("P3", 1));
+        Assert.Contains($"Taki test: \"{name}\" po lekcji: \"{lesson.Name}\" dla modułu: \"{module.Name}\" już istnieje!", ImportTest(admin, again, false));
+        Assert.Contains("Dodano test/testy!", ImportTest(admin, again, true));
+        Assert.Equal(3, Fixtures.Id("SELECT COUNT(*) FROM Questions WHERE Test_Id = @t", ("@t", id)));
+    }
+
+    [Fact]
+    public void Test_import_lists_every_validation_message_and_saves_nothing()
+    {
+        var admin = Site.Admin();
+        var group = Fixtures.Group(admin).Name;
+        var module = Fixtures.Module(admin, group);
+        var lesson = Fixtures.Lesson(admin, group, module.Id);
+        var name = Site.Unique("Test ");
+        var file = Fill(Template(admin, "Test"), [name, lesson.Name, module.Name, "P1", "a", "b", "c", "d", 5],
+            [name, lesson.Name, module.Name, null, "a", "b", "c", "d", 1],
+            [name + "x", lesson.Name, "Brak modułu", "P3", "a", "b", "c", "d", 1]);
+
+        var page = ImportTest(admin, file, false);
+        Assert.Contains("Sprawdź czy 'Poprawna odpowiedź' w rzędzie 2, jest liczbą całkowitą z przedziału 1-4", page);
+        Assert.Contains("Brak treści pytania rzędzie 3, kolumna 4", page);
+        Assert.Contains("Modół \"Brak modułu\" nie istnieje!", page);
+        Assert.Contains("Testy nie zostały dodane", page);
+        Assert.Equal(0, Fixtures.Id("SELECT COUNT(*) FROM Tests WHERE Name LIKE @n", ("@n", name + "%")));
+
+        var none = admin.Post("/Excel/ImportTest", null, ("addToExisting", "false"));
+        Assert.Contains("Wybierz plik", admin.Follow(none));
+    }
+
+    [Fact]
+    public void Tests_results_page_renders()
+    {
+        Assert.Contains("Wyniki testów", Site.Admin().Page("/Excel/DownloadTestsResults"));
+    }
+}

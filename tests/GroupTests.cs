@@ -1,0 +1,122 @@
+using System.Text.RegularExpressions;
+
+namespace Tests;
+
+public class GroupTests
+{
+    internal static string Register(Site sa, string role, string group = "")
+    {
+        var l = Site.Unique(role);
+        sa.Post("/Account/Register", "/Account/Register", ("User.FirstName", "Ala"), ("User.LastName", "Nowak"), ("User.Login", l),
+            ("User.Password", l), ("User.Email", l + "@lanrevan.local"), ("User.Role", role), ("GroupName", group));
+        return l;
+    }
+
+    internal static int Count(string sql, object v) => Fixtures.Id("SELECT COUNT(*) FROM " + sql, ("@v", v));
+
+    internal static void Before(string page, string first, string second) =>
+        Assert.InRange(page.IndexOf(first), 0, page.IndexOf(second) - 1);
+
+    internal static void PageCount(Site site, string path, string table)
+    {
+        var before = Count(table, 0);
+        var pages = int.Parse(Regex.Match(site.Page(path + "PageSize=1&Page=2"), @"Strona 2 z (\d+)").Groups[1].Value);
+        Assert.InRange(pages, before, Count(table, 0));
+    }
+
+    [Fact]
+    public void Add_and_delete_group_refusing_a_taken_or_unknown_name()
+    {
+        var sa = Site.Admin();
+        var name = Site.Unique("Grupa ");
+        Assert.Contains("Dodano nową grupę " + name, sa.Follow(sa.Post("/Group/AddGroup", null, ("Name", name))));
+        Assert.Contains("już istnieje", sa.Follow(sa.Post("/Group/AddGroup", null, ("Name", name))));
+        Assert.Equal(1, Count("`Groups` WHERE Name = @v", name));
+
+        Assert.Contains("Grupa została pomyślnie usunięta", sa.Follow(sa.Post("/Group/DeleteGroup", null, ("groupName", name))));
+        Assert.Equal(0, Count("`Groups` WHERE Name = @v", name));
+        var error = sa.Post("/Group/DeleteGroup", null, ("groupName", name));
+        Assert.Contains("Wystąpił błąd podczas usuwania grupy", error.Content.ReadAsStringAsync().Result);
+    }
+
+    [Fact]
+    public void Rename_group_and_refuse_another_groups_name()
+    {
+        var sa = Site.Admin();
+        var (id, other, name) = (Fixtures.Group(sa).Id, Fixtures.Group(sa).Name, Site.Unique("Nowa "));
+        Assert.Equal("/Group/List", sa.Post("/Group/Edit", null, ("Id", $"{id}"), ("Name", name)).Headers.Location!.OriginalString);
+        Assert.Equal(1, Count("`Groups` WHERE Name = @v", name));
+        var clash = sa.Post("/Group/Edit", null, ("Id", $"{id}"), ("Name", other));
+        Assert.Contains("result=False", clash.Headers.Location!.OriginalString);
+        Assert.Contains("Grupa o tej nazwie już istnieje", sa.Follow(clash));
+    }
+
+    [Fact]
+    public void List_is_paged_and_sorted_and_an_admin_gets_it_without_the_list()
+    {
+        var sa = Site.Admin();
+        var n = new[] { Fixtures.Group(sa).Name, Fixtures.Group(sa).Name }.Order(StringComparer.Ordinal).Select(x => $"value=\"{x}\"").ToArray();
+        Before(sa.Page("/Group/List?OrderBy=Nazwa [A-Z]&PageSize=100000"), n[0], n[1]);
+        Before(sa.Page("/Group/List?OrderBy=Nazwa [Z-A]&PageSize=100000"), n[1], n[0]);
+        PageCount(sa, "/Group/List?", "`Groups`");
+
+        var login = Register(sa, "Admin");
+        var admin = Site.As(login, login);
+        Assert.DoesNotContain("<table", admin.Page("/Group/List"));
+        Assert.Contains("Grupy studentów", admin.Page("/Group/GetAllStudentGroups"));
+    }
+
+    [Fact]
+    public void Details_show_students_only_and_remove_user_reports_the_outcome()
+    {
+        var sa = Site.Admin();
+        var (group, id) = Fixtures.Group(sa);
+        var (login, studentId) = Fixtures.Student(sa, group);
+        var trainer = Register(sa, "Trainer", group);
+        var details = sa.Page($"/Group/Details?groupId={id}");
+        Assert.Contains(login, details);
+        Assert.DoesNotContain(trainer, details);
+
+        var fields = new[] { ("groupId", $"{id}"), ("studentId", $"{studentId}") };
+        var removed = sa.Follow(sa.Post("/Group/RemoveUser", null, fields));
+        Assert.Contains("Usunięto studenta z grupy", removed);
+        Assert.DoesNotContain(login, removed);
+        Assert.Contains("Nie znaleziono studenta", sa.Follow(sa.Post("/Group/RemoveUser", null, fields)));
+    }
+
+    [Fact]
+    public void Add_users_joins_only_ticked_students_and_admin_gets_no_candidates()
+    {
+        var sa = Site.Admin();
+        var (group, id) = Fixtures.Group(sa);
+        var other = Fixtures.Group(sa).Name;
+        var (member, ticked, unticked) = (Fixtures.Student(sa, group), Fixtures.Student(sa, other), Fixtures.Student(sa, other));
+        var page = sa.Page($"/Group/AddUsers?groupId={id}");
+        Assert.Contains($"value=\"{ticked.Id}\"", page);
+        Assert.DoesNotContain($"value=\"{member.Id}\"", page);
+
+        sa.Post("/Group/AddUsers", null, ("Group.Id", $"{id}"), ("Users[0].Id", $"{ticked.Id}"), ("Users[0].IsChecked", "true"),
+            ("Users[1].Id", $"{unticked.Id}"), ("Users[1].IsChecked", "false"));
+        Assert.Equal(1, Count($"Users WHERE Group_Id = {id} AND Id IN (@v, {unticked.Id})", ticked.Id));
+
+        var login = Register(sa, "Admin");
+        Assert.Contains("Tylko SuperAdmin", Site.As(login, login).Page($"/Group/AddUsers?groupId={id}"));
+    }
+
+    [Fact]
+    public void Group_progress_shows_the_last_confirmed_lesson_per_module_sorted_by_last_name()
+    {
+        var sa = Site.Admin();
+        var (group, id) = Fixtures.Group(sa);
+        var (module, moduleId) = Fixtures.Module(sa, group);
+        var lessons = Enumerable.Range(0, 3).Select(_ => Fixtures.Lesson(sa, group, moduleId).Id).ToList();
+        var zet = Fixtures.Student(sa, group, "Zieliński").Login;
+        Fixtures.Student(sa, group, "Adamski");
+        Site.As(zet, zet).Post("/Lesson/AcceptLesson", null, ("lessonId", $"{lessons[1]}"));
+
+        var page = sa.Page($"/Group/GetGroupProgress?groupId={id}");
+        Before(page, "Adamski", "Zieliński");
+        Assert.Contains($"{module}: 2 / 3", page);
+        Assert.Contains("Nie znaleziono grupy", sa.Follow(sa.Get("/Group/GetGroupProgress?groupId=-1")));
+    }
+}

@@ -1,0 +1,81 @@
+namespace Tests;
+
+public class ModuleTests
+{
+    static int Joined(int module, int group) => GroupTests.Count($"GroupModules WHERE ModuleId = @v AND GroupId = {group}", module);
+
+    [Fact]
+    public void Modules_of_a_group_for_its_student_the_group_page_and_json()
+    {
+        var sa = Site.Admin();
+        var (group, groupId) = Fixtures.Group(sa);
+        var (module, moduleId) = Fixtures.Module(sa, group);
+        var (foreign, foreignId) = Fixtures.Module(sa, Fixtures.Group(sa).Name);
+        var student = Fixtures.Student(sa, group).Login;
+        var page = Site.As(student, student).Page("/Module/GetStudentModules");
+        Assert.Contains(group, page);
+        Assert.Contains($"/Lesson/GetStudentLessons?moduleId={moduleId}\">{module}", page);
+        Assert.DoesNotContain(foreign, page);
+
+        page = sa.Page($"/Module/GetAllGroupModules?groupId={groupId}");
+        Assert.Contains($"EditModule?moduleId={moduleId}\"", page);
+        Assert.DoesNotContain($"EditModule?moduleId={foreignId}\"", page);
+        Assert.Equal($"[{{\"Id\":{moduleId},\"Name\":\"{module}\"}}]", sa.Page("/Module/GetGroupModules?groupName=" + Uri.EscapeDataString(group)));
+    }
+
+    [Fact]
+    public void Module_list_is_paged_and_sorted_with_links()
+    {
+        var sa = Site.Admin();
+        var group = Fixtures.Group(sa).Name;
+        var m = new[] { Fixtures.Module(sa, group), Fixtures.Module(sa, group) }.OrderBy(x => x.Name, StringComparer.Ordinal)
+            .Select(x => $"EditModule?moduleId={x.Id}\"").ToArray();
+        var asc = sa.Page("/Module/GetAllModules?sortBy=SortByNameAsc&PageSize=100000");
+        GroupTests.Before(asc, m[0], m[1]);
+        Assert.Contains("/Lesson/ListModuleLessons?moduleId=", asc);
+        GroupTests.Before(sa.Page("/Module/GetAllModules?sortBy=SortByNameDesc&PageSize=100000"), m[1], m[0]);
+        GroupTests.PageCount(sa, "/Module/GetAllModules?", "Modules");
+    }
+
+    [Fact]
+    public void Add_module_with_or_without_a_group_and_refuse_a_duplicate_in_the_group()
+    {
+        var sa = Site.Admin();
+        var (group, groupId) = Fixtures.Group(sa);
+        var (module, moduleId) = Fixtures.Module(sa, group);
+        Assert.Equal(1, Joined(moduleId, groupId));
+        var loose = Site.Unique("Moduł ");
+        Assert.Contains("Dodano nowy moduł " + loose, sa.Follow(sa.Post("/Module/AddModule", null, ("Name", loose), ("Groups", ""))));
+        Assert.Equal(0, GroupTests.Count("GroupModules gm JOIN Modules m ON m.Id = gm.ModuleId WHERE m.Name = @v", loose));
+
+        Assert.Contains("Błąd podczas dodawania modułu", sa.Follow(sa.Post("/Module/AddModule", null, ("Name", module), ("Groups", group))));
+        Assert.Equal(1, GroupTests.Count("Modules WHERE Name = @v", module));
+    }
+
+    [Fact]
+    public void Edit_module_joins_and_unjoins_groups_and_refuses_a_taken_name()
+    {
+        var sa = Site.Admin();
+        var (group, groupId) = Fixtures.Group(sa);
+        var (other, otherId) = Fixtures.Group(sa);
+        var (id, taken, name) = (Fixtures.Module(sa, group).Id, Fixtures.Module(sa, group).Name, Site.Unique("Moduł "));
+        Assert.Contains($"value=\"{other}\"", sa.Page($"/Module/EditModule?moduleId={id}"));
+
+        (string, string)[] Form(string name) => [("Id", $"{id}"), ("Name", name), ("Groups[0].Id", $"{groupId}"),
+            ("Groups[0].Joined", "false"), ("Groups[1].Id", $"{otherId}"), ("Groups[1].Joined", "true")];
+        Assert.Contains("Moduł został zaktualizowany", sa.Follow(sa.Post("/Module/EditModule", null, Form(name))));
+        Assert.Equal((0, 1, 1), (Joined(id, groupId), Joined(id, otherId), GroupTests.Count($"Modules WHERE Id = {id} AND Name = @v", name)));
+        Assert.Contains("Moduł o podanej nazwie już istnieje", sa.Follow(sa.Post("/Module/EditModule", null, Form(taken))));
+        Assert.Equal(1, GroupTests.Count($"Modules WHERE Id = {id} AND Name = @v", name));
+    }
+
+    [Fact]
+    public void Delete_module_and_report_a_failure()
+    {
+        var sa = Site.Admin();
+        var id = $"{Fixtures.Module(sa, Fixtures.Group(sa).Name).Id}";
+        Assert.Contains("Moduł został usunięty", sa.Follow(sa.Post("/Module/DeleteModule", null, ("moduleId", id))));
+        Assert.Equal(0, GroupTests.Count("Modules WHERE Id = @v", id));
+        Assert.Contains("Wystąpił błąd podczas usuwania modułu", sa.Follow(sa.Post("/Module/DeleteModule", null, ("moduleId", id))));
+    }
+}
