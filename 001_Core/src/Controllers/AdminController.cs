@@ -64,8 +64,8 @@ namespace Core.Controllers
                 // There is one service call per log row, so a full page makes up to 500 lookups.
                 var user = _studentService.GetUserById(infoLog.UserId);
                 // The display name is the first name, a space, then the last name; "Anna" and
-                // "Nowak" give "Anna Nowak".
-                infoLog.UserName = user.FirstName + ' ' + user.LastName;
+                // "Nowak" give "Anna Nowak". Rows of a deleted user get no name.
+                infoLog.UserName = user?.FirstName + ' ' + user?.LastName;
             }
             viewModel.UserLogs = modelLogs;
 
@@ -84,7 +84,7 @@ namespace Core.Controllers
             foreach (var infoLog in modelLogs)
             {
                 var user = _studentService.GetUserById(infoLog.UserId);
-                infoLog.UserName = user.FirstName + ' ' + user.LastName;
+                infoLog.UserName = user?.FirstName + ' ' + user?.LastName;
             }
             // The posted model is returned, so the search text stays in the form next to its
             // results.
@@ -112,7 +112,7 @@ namespace Core.Controllers
             foreach (var infoLog in usersLogs)
             {
                 var user = _studentService.GetUserById(infoLog.UserId);
-                infoLog.UserName = user.FirstName + ' ' + user.LastName;
+                infoLog.UserName = user?.FirstName + ' ' + user?.LastName;
             }
             string filePath = "historia_od_" + fromDate.ToString("dd:MM:yyyy") + "_do_" + toDate.ToString("dd: MM:yyyy") + ".csv";
             _adminService.ExportToCSVFile(usersLogs, filePath);
