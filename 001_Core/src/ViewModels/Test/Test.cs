@@ -57,14 +57,8 @@ namespace Core.ViewModels.Test.Edit
         public List<TestEditQuestionViewModel> Questions { get; set; }
     }
 
-    public class TestEditQuestionViewModel
+    public class TestEditQuestionViewModel : QuestionEditorRowQuestionViewModel
     {
-        public string QuestionContent { get; set; }
-        public string Answer1 { get; set; }
-        public string Answer2 { get; set; }
-        public string Answer3 { get; set; }
-        public string Answer4 { get; set; }
-        public int CorrectAnswer { get; set; }
     }
 }
 
@@ -114,13 +108,7 @@ namespace Core.ViewModels.Test.Preview
         public List<TestPreviewQuestionViewModel> Questions { get; set; }
     }
 
-    public class TestPreviewQuestionViewModel
+    public class TestPreviewQuestionViewModel : QuestionEditorRowQuestionViewModel
     {
-        public string QuestionContent { get; set; }
-        public string Answer1 { get; set; }
-        public string Answer2 { get; set; }
-        public string Answer3 { get; set; }
-        public string Answer4 { get; set; }
-        public int CorrectAnswer { get; set; }
     }
 }
