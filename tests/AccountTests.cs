@@ -15,6 +15,11 @@ public class AccountTests
 
         var home = Site.Admin().Page("/Home/Index");
         Assert.Contains("Zalogowano: superAdmin superAdmin", home);
+
+        // the first start created the account and mailed its data to mailTo
+        var log = File.ReadAllText(Path.Combine(Site.Root, ".run/smtp.log"));
+        Assert.Contains("Subject: Admin information", log);
+        Assert.Contains("To: admin@lanrevan.local", log);
     }
 
     [Fact]

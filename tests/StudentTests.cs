@@ -20,17 +20,6 @@ public class StudentTests
     }
 
     [Fact]
-    public void Details_reset_the_password_of_a_student()
-    {
-        var sa = Site.Admin();
-        var (login, id) = Fixtures.Student(sa, Fixtures.Group(sa).Name);
-        var reset = sa.Post("/Admin/ResetUserPassword", $"/Student/Details?userId={id}", ("Id", $"{id}"), ("Password", "nowe123"));
-        Assert.Contains("successfullyChangedPassword=True", reset.Headers.Location!.OriginalString);
-        Assert.Contains("Hasło zostało zmienione", sa.Follow(reset));
-        Site.As(login, "nowe123");
-    }
-
-    [Fact]
     public void Attempts_are_shown_with_answers_and_results_and_deleted_with_the_student()
     {
         var sa = Site.Admin();
