@@ -70,9 +70,9 @@ CREATE OR REPLACE USER 'lanrevan'@'localhost' IDENTIFIED BY 'lanrevan', 'lanreva
 GRANT ALL ON lanrevan.* TO 'lanrevan'@'localhost', 'lanrevan'@'127.0.0.1';
 SQL
 
-# 4. SMTP sink on 127.0.0.1:587 (port fixed in the code); each mail is logged to .run/smtp.log.
+# 4. SMTP sink on 127.0.0.1:587 (port fixed in the code); each mail is appended to .run/smtp.log.
 if ! alive smtp; then
-  setsid "$PY" -W ignore -u -m smtpd -n -c DebuggingServer 127.0.0.1:587 >"$RUN/smtp.log" 2>&1 </dev/null &
+  setsid "$PY" -W ignore -u -m smtpd -n -c DebuggingServer 127.0.0.1:587 >>"$RUN/smtp.log" 2>&1 </dev/null &
   echo $! >"$RUN/smtp.pid"; wait_port 587 smtp
 fi
 
@@ -127,7 +127,10 @@ stop_pid fastcgi
   /applications=/:"$WEB" /socket=tcp:127.0.0.1:9000 >"$RUN/fastcgi.log" 2>&1 </dev/null) &
 echo $! >"$RUN/fastcgi.pid"; wait_port 9000 fastcgi
 
-# 8. nginx on 127.0.0.1:8080 in front of it, with every path it writes in .run/.
+# 8. nginx on 127.0.0.1:8080 in front of it, with every path it writes in .run/; on 127.0.0.1:80 it also
+#    stands in for the lesson-file web server that the code names (http://lessons.example/atum_files/),
+#    serving the SFTP root, with lessons.example resolved to this machine.
+grep -q '[[:space:]]lessons\.example\([[:space:]]\|$\)' /etc/hosts || echo '127.0.0.1 lessons.example' >>/etc/hosts
 if ! alive nginx; then
   cat >"$RUN/nginx.conf" <<EOF
 daemon on; worker_processes 1;
@@ -148,6 +151,12 @@ http {
       fastcgi_param PATH_INFO "";
       fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name;
     }
+  }
+  server {
+    listen 127.0.0.1:80;
+    server_name lessons.example;
+    include /etc/nginx/mime.types;
+    location /atum_files/ { alias $RUN/sftp/; }
   }
 }
 EOF

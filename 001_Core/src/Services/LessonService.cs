@@ -249,7 +249,7 @@ namespace Core.Services
                 var imgSrc = image.Attributes["src"].Value;
                 var ext = GetExtensionFromImgSrc(imgSrc);
 
-                var fileName = $"img{DateTime.Now:yyyy-M-dd--HH-mm-ss-ff}{ext}";
+                var fileName = $"img{DateTime.Now:yyyy-M-dd--HH-mm-ss-ff}-{images.IndexOf(image)}{ext}";
                 var serverPath = $"/{moduleName}/{lessonName}/{fileName}";
                 var imgUrl = 
                     $"http://lessons.example/atum_files{serverPath}";
@@ -733,7 +733,7 @@ namespace Core.Services
 
             var convertedResponse = ConvertToHtml(file);
             if (convertedResponse.ResponseType == ResponseType.Error)
-                return new ServiceResponse(ResponseType.Error, $"Wystąpił błąd podczas konwertowania lekcji {fileName}: {convertedResponse.ResponseContent}");
+                return new ServiceResponse(ResponseType.Error, $"Wystąpił błąd podczas konwertowania lekcji {fileName}: {convertedResponse.Message}");
 
             var response = ConvertFromHtmlBase64ImgToHtmlFtpImg(convertedResponse.ResponseContent, addLessonResponse.ResponseContent.Id);
             if (response.ResponseType == ResponseType.Error)

@@ -180,6 +180,8 @@ namespace Core.Services
             {
                 var module = _unitOfWork.ModuleRepository.Get(moduleId);
                 if (module == null) return false;
+                _unitOfWork.LessonRepository.RemoveRange(module.Lessons.ToList());
+                _unitOfWork.TestRepository.RemoveRange(module.Tests.ToList());
                 _unitOfWork.ModuleRepository.Remove(module);
                 _unitOfWork.Commit();
                 return true;
