@@ -92,6 +92,22 @@ namespace Core.Controllers
             return View(excelDownloandTestsResults);
         }
 
+        [Authorize(Roles = "SuperAdmin")]
+        [HttpPost]
+        [ValidateAntiForgeryToken]
+        public virtual ActionResult DownloadTestsResults(ExcelDownloadTestsResultsViewModel viewModel)
+        {
+            var workbook = _excelService.GetTestsResultsWorkbook(viewModel.AllTests);
+            if (workbook == null)
+                return RedirectToAction(nameof(DownloadTestsResults), new { result = false });
+
+            using (var stream = new MemoryStream())
+            {
+                workbook.Write(stream);
+                return File(stream.ToArray(), "application/vnd.ms-excel", "wyniki_testow.xls");
+            }
+        }
+
         [Authorize(Roles = "SuperAdmin, Admin")]
         [HttpGet]
         public virtual ActionResult ImportTest()

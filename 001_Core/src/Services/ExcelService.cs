@@ -168,6 +168,66 @@ namespace Core.Services
         }
 
         /// <summary>
+        /// Creates workbook with results of tests of students, one row per student
+        /// </summary>
+        /// <param name="allTests">true - all tests, false - only tests solved by any student</param>
+        /// <returns>xls workbook
+        /// or
+        /// null if error occurred</returns>
+        public HSSFWorkbook GetTestsResultsWorkbook(bool allTests)
+        {
+            try
+            {
+                var students = _unitOfWork.UserRepository.GetStudentsNotArchived().OrderBy(x => x.LastName).ToList();
+                var solvedTests = students.SelectMany(x => _unitOfWork.SolvedTestRepository.GetSolvedByUserId(x.Id)).ToList();
+                var tests = _unitOfWork.TestRepository.GetAll()
+                    .Where(t => allTests || solvedTests.Any(x => x.Test.Id == t.Id)).ToList();
+
+                var workbook = new HSSFWorkbook();
+                var sheet = workbook.CreateSheet("Wyniki");
+                var headerStyle = (HSSFCellStyle)workbook.CreateCellStyle();
+                var headerFont = workbook.CreateFont();
+                headerFont.Boldweight = (short)FontBoldWeight.Bold;
+                headerStyle.SetFont(headerFont);
+
+                var firstRow = sheet.CreateRow(0);
+                var studentHeaders = new[] { "Lp.", "Imię", "Nazwisko", "Grupa" };
+                for (int i = 0; i < studentHeaders.Length; i++)
+                {
+                    var cell = firstRow.CreateCell(i);
+                    cell.SetCellValue(studentHeaders[i]);
+                    cell.CellStyle = headerStyle;
+                }
+                for (int i = 0; i < tests.Count; i++)
+                    SetTestNameHeaders(firstRow, i, headerStyle, tests);
+
+                for (int row = 0; row < students.Count; row++)
+                {
+                    var student = students[row];
+                    var studentRow = sheet.CreateRow(row + 1);
+                    studentRow.CreateCell(0).SetCellValue(row + 1);
+                    studentRow.CreateCell(1).SetCellValue(student.FirstName);
+                    studentRow.CreateCell(2).SetCellValue(student.LastName);
+                    studentRow.CreateCell(3).SetCellValue(student.Group?.Name);
+
+                    for (int i = 0; i < tests.Count; i++)
+                    {
+                        var solvedTest = solvedTests.FirstOrDefault(x => x.User.Id == student.Id && x.Test.Id == tests[i].Id);
+                        if (solvedTest == null) continue;
+                        studentRow.CreateCell(4 + 2 * i).SetCellValue($"{solvedTest.Result}/{solvedTest.MaxPoints}");
+                        studentRow.CreateCell(5 + 2 * i).SetCellValue(solvedTest.EndDate?.ToString("yyyy-MM-dd HH:mm"));
+                    }
+                }
+
+                return workbook;
+            }
+            catch (Exception)
+            {
+                return null;
+            }
+        }
+
+        /// <summary>
         /// Creates user entity
         /// </summary>
         /// <param name="user"></param>

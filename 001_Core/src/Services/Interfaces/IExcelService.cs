@@ -4,6 +4,7 @@ using System.Web;
 using Core.Services.Utilities.Excel.User;
 using Core.ViewModels.Excel.RegisterUsers;
 using Data.Models;
+using NPOI.HSSF.UserModel;
 using OfficeOpenXml;
 
 namespace Core.Services.Interfaces
@@ -25,5 +26,9 @@ namespace Core.Services.Interfaces
         /// Returns strings rather than a flag, so one import can report several messages.
         /// </summary>
         IList<string> SaveTestFromExcel(HttpPostedFileBase fileToImport, bool addToExisting);
+        /// <summary>
+        /// Returns null when the workbook cannot be built.
+        /// </summary>
+        HSSFWorkbook GetTestsResultsWorkbook(bool allTests);
     }
 }
