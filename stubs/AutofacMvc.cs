@@ -20,7 +20,6 @@ namespace Autofac.Integration.Mvc
         public static IRegistrationBuilder<object, ScanningActivatorData, DynamicRegistrationStyle> RegisterControllers(
             this ContainerBuilder builder, params Assembly[] controllerAssemblies)
         {
-            if (builder == null) throw new ArgumentNullException(nameof(builder));
             return builder.RegisterAssemblyTypes(controllerAssemblies)
                 .Where(t => typeof(IController).IsAssignableFrom(t) && !t.IsAbstract
                             && t.Name.EndsWith("Controller", StringComparison.Ordinal))
@@ -30,19 +29,17 @@ namespace Autofac.Integration.Mvc
     }
 
     /// <summary>
-    /// Resolves MVC services from a per-request lifetime scope kept in HttpContext.Items. Mono's
-    /// System.Web has neither HttpContext.AddOnRequestCompleted nor DisposeOnPipelineCompleted, so
-    /// the host must call <see cref="DisposeRequestLifetimeScope"/> at the end of each request
-    /// (e.g. from Application_EndRequest in Global.asax).
+    /// Resolves MVC services from a per-request lifetime scope kept in HttpContext.Items;
+    /// <see cref="RequestLifetimeHttpModule"/> disposes it at the end of the request.
     /// </summary>
     public class AutofacDependencyResolver : IDependencyResolver
     {
-        private static readonly object ScopeKey = typeof(AutofacDependencyResolver);
+        internal static readonly object ScopeKey = typeof(AutofacDependencyResolver);
         private readonly ILifetimeScope _container;
 
         public AutofacDependencyResolver(ILifetimeScope container)
         {
-            _container = container ?? throw new ArgumentNullException(nameof(container));
+            _container = container;
         }
 
         /// <summary>The current request's scope (begun on first use), or the root container outside a request.</summary>
@@ -68,16 +65,29 @@ namespace Autofac.Integration.Mvc
             var enumerableType = typeof(IEnumerable<>).MakeGenericType(serviceType);
             return ((IEnumerable)RequestLifetimeScope.Resolve(enumerableType)).Cast<object>().ToList();
         }
+    }
 
-        /// <summary>Disposes the current request's scope, if one was begun. Call once at the end of each request.</summary>
-        public static void DisposeRequestLifetimeScope()
+    /// <summary>
+    /// Disposes the request's lifetime scope, if one was begun, when the request ends. Mono's
+    /// System.Web does not register it from here: Web.config lists it in httpModules.
+    /// </summary>
+    public class RequestLifetimeHttpModule : IHttpModule
+    {
+        public void Init(HttpApplication context)
         {
-            var context = HttpContext.Current;
-            if (context?.Items[ScopeKey] is ILifetimeScope scope)
+            context.EndRequest += (sender, e) =>
             {
-                context.Items.Remove(ScopeKey);
-                scope.Dispose();
-            }
+                var items = ((HttpApplication)sender).Context.Items;
+                if (items[AutofacDependencyResolver.ScopeKey] is ILifetimeScope scope)
+                {
+                    items.Remove(AutofacDependencyResolver.ScopeKey);
+                    scope.Dispose();
+                }
+            };
+        }
+
+        public void Dispose()
+        {
         }
     }
 }

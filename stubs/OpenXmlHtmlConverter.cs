@@ -22,7 +22,7 @@ namespace OpenXmlPowerTools
     {
         public static readonly XNamespace xhtml = "http://www.w3.org/1999/xhtml";
         public static readonly XName html = xhtml + "html", head = xhtml + "head", title = xhtml + "title",
-            body = xhtml + "body", div = xhtml + "div", p = xhtml + "p", span = xhtml + "span",
+            body = xhtml + "body", div = xhtml + "div", p = xhtml + "p",
             br = xhtml + "br", b = xhtml + "b", i = xhtml + "i", img = xhtml + "img";
     }
 
@@ -53,8 +53,6 @@ namespace OpenXmlPowerTools
     {
         public static XElement ConvertToHtml(WordprocessingDocument wordDoc, HtmlConverterSettings settings)
         {
-            if (wordDoc == null) throw new ArgumentNullException(nameof(wordDoc));
-            settings = settings ?? new HtmlConverterSettings();
             var mainPart = wordDoc.MainDocumentPart;
             var div = new XElement(Xhtml.div);
             var body = mainPart?.Document?.Body;

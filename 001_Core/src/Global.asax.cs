@@ -6,7 +6,6 @@ using System.Web.Mvc;
 using System.Web.Routing;
 using System.Web.Security;
 using Autofac;
-using Autofac.Integration.Mvc;
 using Core.Infrastructure;
 using Data.Models;
 using MySql.Data.MySqlClient;
@@ -42,11 +41,6 @@ namespace Core
                 var user = JsonConvert.DeserializeObject<User>(identity.Ticket.UserData);
                 Context.User = new GenericPrincipal(identity, new[] { user.Role });
             }
-        }
-
-        protected void Application_EndRequest()
-        {
-            AutofacDependencyResolver.DisposeRequestLifetimeScope();
         }
     }
 }

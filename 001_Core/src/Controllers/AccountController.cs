@@ -141,7 +141,7 @@ namespace Core.Controllers
                 return RedirectToAction("ResetPassword", new { result = true });
             }
 
-            return RedirectToAction("Confirmation", new { email = user.Email });
+            return RedirectToAction("Confirmation", user);
         }
 
         [HttpGet]

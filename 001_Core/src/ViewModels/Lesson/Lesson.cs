@@ -9,7 +9,7 @@ namespace Core.ViewModels.Lesson.AddLesson
     public class LessonAddLessonViewModel
     {
         public string Name { get; set; }
-        public int TimeForLessonInMinutes { get; set; }
+        public int TimeForLessonInMinutes { get; set; } = 45;
         /// <summary>
         /// The group names offered; the POST carries the chosen one as the first entry.
         /// </summary>
