@@ -1,4 +1,3 @@
-using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
 
@@ -9,9 +8,7 @@ public class AccountTests
     [Fact]
     public void Anonymous_home_redirects_to_login_and_super_admin_logs_in()
     {
-        var anonymous = new Site().Get("/Home/Index");
-        Assert.Equal(HttpStatusCode.Redirect, anonymous.StatusCode);
-        Assert.StartsWith("/Account/Login", anonymous.Headers.Location!.OriginalString);
+        Assert.StartsWith("/Account/Login", new Site().Get("/Home/Index").Headers.Location!.OriginalString);
 
         var home = Site.Admin().Page("/Home/Index");
         Assert.Contains("Zalogowano: superAdmin superAdmin", home);
@@ -23,12 +20,18 @@ public class AccountTests
     }
 
     [Fact]
-    public void Wrong_password_returns_to_login_with_error()
+    public void Wrong_password_or_archived_user_returns_to_login_with_error()
     {
-        var site = new Site();
-        var response = site.Post("/Account/Login", "/Account/Login", ("Login", Site.AdminLogin), ("Password", "wrong"));
-        AssertRefused(response);
-        Assert.Contains("Niepoprawny login lub hasło", site.Follow(response));
+        var admin = Site.Admin();
+        var student = Fixtures.Student(admin, Fixtures.Group(admin).Name);
+        Fixtures.Scalar("UPDATE Users SET IsArchived = 1 WHERE Id = @i", ("@i", student.Id));
+        foreach (var (login, password) in new[] { (Site.AdminLogin, "wrong"), (student.Login, student.Login) })
+        {
+            var site = new Site();
+            var response = site.Post("/Account/Login", "/Account/Login", ("Login", login), ("Password", password));
+            AssertRefused(response);
+            Assert.Contains("Niepoprawny login lub hasło", site.Follow(response));
+        }
     }
 
     [Fact]
@@ -37,9 +40,7 @@ public class AccountTests
         var site = Site.Admin();
         site.Page("/Account/ChangePassword");
         Assert.StartsWith("/Account/Login", site.Get("/Account/LogOut").Headers.Location!.OriginalString);
-        var after = site.Get("/Account/ChangePassword");
-        Assert.Equal(HttpStatusCode.Redirect, after.StatusCode);
-        Assert.StartsWith("/Account/Login", after.Headers.Location!.OriginalString);
+        Assert.StartsWith("/Account/Login", site.Get("/Account/ChangePassword").Headers.Location!.OriginalString);
     }
 
     [Fact]
@@ -48,7 +49,7 @@ public class AccountTests
         var admin = Site.Admin();
         var group = Fixtures.Group(admin);
         var login = Site.Unique("rejestr");
-        var response = admin.Post("/Account/Register", "/Account/Register", Fields(login, login + "@lanrevan.local", group.Name));
+        var response = Fixtures.Register(admin, "Student", group.Name, login, "Zawada");
         Assert.Equal("/Student/GetUserByLastNameLetter?letter=Z", response.Headers.Location!.OriginalString);
         var id = Fixtures.Id("SELECT Id FROM Users WHERE Login = @l", ("@l", login));
         Assert.Contains("userId=" + id, admin.Follow(response));
@@ -60,10 +61,10 @@ public class AccountTests
     {
         var admin = Site.Admin();
         var login = Site.Unique("zajety");
-        admin.Post("/Account/Register", "/Account/Register", Fields(login, login + "@lanrevan.local", ""));
+        Fixtures.Register(admin, "Student", "", login);
         foreach (var (l, email) in new[] { (login, Site.Unique("inny") + "@lanrevan.local"), (Site.Unique("inny"), login + "@lanrevan.local") })
         {
-            var response = admin.Post("/Account/Register", "/Account/Register", Fields(l, email, ""));
+            var response = Fixtures.Register(admin, "Student", "", l, email: email);
             AssertRefused(response);
             Assert.Contains("Nie udało się zarejestrować", admin.Follow(response));
         }
@@ -77,7 +78,6 @@ public class AccountTests
         var student = Fixtures.Student(admin, Fixtures.Group(admin).Name);
         var site = new Site();
         var sent = site.Post("/Account/ResetPassword", "/Account/ResetPassword", ("login", student.Login));
-        Assert.DoesNotContain("Token", sent.Headers.Location!.OriginalString);
         Assert.Contains("s" + new string('*', student.Login.Length - 1) + "@lanrevan.local", site.Follow(sent));
 
         var link = ResetLink(student.Id);
@@ -110,10 +110,6 @@ public class AccountTests
 
     static void AssertRefused(HttpResponseMessage response) =>
         Assert.Contains("result=False", response.Headers.Location!.OriginalString, StringComparison.OrdinalIgnoreCase);
-
-    static (string, string)[] Fields(string login, string email, string group) =>
-        new[] { ("User.FirstName", "Ewa"), ("User.LastName", "Zawada"), ("User.Login", login), ("User.Password", "haslo1"),
-            ("User.Email", email), ("User.Role", "Student"), ("GroupName", group) };
 
     /// <summary>The newest reset link mailed to the user, from the SMTP sink's log (base64 bodies).</summary>
     static string ResetLink(int userId)

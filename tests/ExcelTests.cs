@@ -1,41 +1,33 @@
 using System.Net;
-using DocumentFormat.OpenXml.Packaging;
-using DocumentFormat.OpenXml.Spreadsheet;
+using NPOI.HSSF.UserModel;
+using NPOI.XSSF.UserModel;
 
 namespace Tests;
 
 public class ExcelTests
 {
-    /// <summary>Appends rows below the header of a downloaded template.</summary>
+    /// <summary>The template with the rows appended below its header.</summary>
     static byte[] Fill(byte[] template, params object[][] rows)
     {
-        var stream = new MemoryStream();
-        stream.Write(template);
-        stream.Position = 0;
-        using (var doc = SpreadsheetDocument.Open(stream, true))
+        var book = new XSSFWorkbook(new MemoryStream(template));
+        var sheet = book.GetSheetAt(0);
+        foreach (var row in rows)
         {
-            var data = doc.WorkbookPart!.WorksheetParts.First().Worksheet.GetFirstChild<SheetData>()!;
-            foreach (var row in rows)
-            {
-                var r = (uint)data.Elements<Row>().Count() + 1;
-                data.Append(new Row(row.Select((v, i) => new Cell
-                {
-                    CellReference = $"{(char)('A' + i)}{r}",
-                    CellValue = v == null ? null : v is int n ? new CellValue(n) : new CellValue((string)v),
-                    DataType = v is string ? CellValues.String : null
-                })) { RowIndex = r });
-            }
+            var r = sheet.CreateRow(sheet.LastRowNum + 1);
+            for (var i = 0; i < row.Length; i++)
+                if (row[i] is int n) r.CreateCell(i).SetCellValue(n);
+                else if (row[i] != null) r.CreateCell(i).SetCellValue((string)row[i]);
         }
+        var stream = new MemoryStream();
+        book.Write(stream);
         return stream.ToArray();
     }
 
     static byte[] Template(Site site, string action, string header = null)
     {
         var bytes = site.Get("/Excel/GetTemplateToImport" + action).Content.ReadAsByteArrayAsync().Result;
-        if (header == null) return bytes;
-        using var doc = SpreadsheetDocument.Open(new MemoryStream(bytes), false);
-        var strings = doc.WorkbookPart!.SharedStringTablePart!.SharedStringTable.Select(s => s.InnerText).ToList();
-        Assert.Equal(header, string.Join("|", doc.WorkbookPart.WorksheetParts.First().Worksheet.Descendants<Cell>().Select(c => strings[int.Parse(c.CellValue!.Text)])));
+        if (header != null)
+            Assert.Equal(header, string.Join("|", new XSSFWorkbook(new MemoryStream(bytes)).GetSheetAt(0).GetRow(0).Cells));
         return bytes;
     }
 
@@ -86,10 +78,7 @@ public class ExcelTests
     [Fact]
     public void Filled_test_template_creates_a_test_and_adds_questions_to_it_only_when_asked()
     {
-        var admin = Site.Admin();
-        var group = Fixtures.Group(admin).Name;
-        var module = Fixtures.Module(admin, group);
-        var lesson = Fixtures.Lesson(admin, group, module.Id);
+        var (admin, _, module, lesson) = Fixtures.NewCourse();
         var template = Template(admin, "Test",
             "Nazwa testu|Poprzedzająca lekcja|Moduł|Pytanie|Odpowiedź 1|Odpowiedź 2|Odpowiedź 3|Odpowiedź 4|Poprawna odpowiedź");
         var name = Site.Unique("Test ");
@@ -108,10 +97,7 @@ public class ExcelTests
     [Fact]
     public void Test_import_lists_every_validation_message_and_saves_nothing()
     {
-        var admin = Site.Admin();
-        var group = Fixtures.Group(admin).Name;
-        var module = Fixtures.Module(admin, group);
-        var lesson = Fixtures.Lesson(admin, group, module.Id);
+        var (admin, _, module, lesson) = Fixtures.NewCourse();
         var name = Site.Unique("Test ");
         var file = Fill(Template(admin, "Test"), [name, lesson.Name, module.Name, "P1", "a", "b", "c", "d", 5],
             [name, lesson.Name, module.Name, null, "a", "b", "c", "d", 1],
@@ -129,8 +115,32 @@ public class ExcelTests
     }
 
     [Fact]
-    public void Tests_results_page_renders()
+    public void Tests_results_download_holds_each_students_points_and_date_under_the_solved_tests_only()
     {
-        Assert.Contains("Wyniki testów", Site.Admin().Page("/Excel/DownloadTestsResults"));
+        var c = Fixtures.NewCourse();
+        var tests = new[] { 2, 2, 1 }.Select(questions => Fixtures.Test(c.Admin, c.Module.Id, c.Lesson.Id, questions)).ToArray();
+        for (var i = 0; i < 2; i++)
+            Fixtures.Solve(Fixtures.Learner(c).Site, c.Module.Id, tests[i].Id, [0], [i]);
+        string Date(int test) => ((DateTime)Fixtures.Scalar("SELECT EndDate FROM SolvedTests WHERE Test_Id = @t", ("@t", test))).ToString("yyyy-MM-dd HH:mm");
+
+        string[][] Download(bool allTests)
+        {
+            var response = c.Admin.Post("/Excel/DownloadTestsResults", "/Excel/DownloadTestsResults", ("AllTests", $"{allTests}"));
+            Assert.Equal("application/vnd.ms-excel", response.Content.Headers.ContentType!.MediaType);
+            var sheet = new HSSFWorkbook(response.Content.ReadAsStream()).GetSheetAt(0);
+            return Enumerable.Range(0, sheet.LastRowNum + 1).Select(r => Enumerable.Range(0, sheet.GetRow(0).LastCellNum)
+                .Select(i => sheet.GetRow(r).GetCell(i)?.ToString() ?? "").ToArray()).ToArray();
+        }
+
+        var rows = Download(false);
+        var (first, second) = (Array.IndexOf(rows[0], tests[0].Name), Array.IndexOf(rows[0], tests[1].Name));
+        Assert.Equal(["Lp.", "Imię", "Nazwisko", "Grupa"], rows[0][..4]);
+        Assert.Equal(("Data", "Data"), (rows[0][first + 1], rows[0][second + 1]));
+        Assert.DoesNotContain(tests[2].Name, rows[0]);
+        var group = rows.Where(r => r[3] == c.Group).Select(r => (r[first], r[first + 1], r[second], r[second + 1]));
+        Assert.Contains(("2/2", Date(tests[0].Id), "", ""), group);
+        Assert.Contains(("", "", "1/2", Date(tests[1].Id)), group);
+
+        Assert.Contains(tests[2].Name, Download(true)[0]);
     }
 }

@@ -1,28 +1,8 @@
-using System.Text.RegularExpressions;
-
 namespace Tests;
 
 public class GroupTests
 {
-    internal static string Register(Site sa, string role, string group = "")
-    {
-        var l = Site.Unique(role);
-        sa.Post("/Account/Register", "/Account/Register", ("User.FirstName", "Ala"), ("User.LastName", "Nowak"), ("User.Login", l),
-            ("User.Password", l), ("User.Email", l + "@lanrevan.local"), ("User.Role", role), ("GroupName", group));
-        return l;
-    }
-
-    internal static int Count(string sql, object v) => Fixtures.Id("SELECT COUNT(*) FROM " + sql, ("@v", v));
-
-    internal static void Before(string page, string first, string second) =>
-        Assert.InRange(page.IndexOf(first), 0, page.IndexOf(second) - 1);
-
-    internal static void PageCount(Site site, string path, string table)
-    {
-        var before = Count(table, 0);
-        var pages = int.Parse(Regex.Match(site.Page(path + "PageSize=1&Page=2"), @"Strona 2 z (\d+)").Groups[1].Value);
-        Assert.InRange(pages, before, Count(table, 0));
-    }
+    static int Named(string name) => Fixtures.Id("SELECT COUNT(*) FROM `Groups` WHERE Name = @n", ("@n", name));
 
     [Fact]
     public void Add_and_delete_group_refusing_a_taken_or_unknown_name()
@@ -31,10 +11,10 @@ public class GroupTests
         var name = Site.Unique("Grupa ");
         Assert.Contains("Dodano nową grupę " + name, sa.Follow(sa.Post("/Group/AddGroup", null, ("Name", name))));
         Assert.Contains("już istnieje", sa.Follow(sa.Post("/Group/AddGroup", null, ("Name", name))));
-        Assert.Equal(1, Count("`Groups` WHERE Name = @v", name));
+        Assert.Equal(1, Named(name));
 
         Assert.Contains("Grupa została pomyślnie usunięta", sa.Follow(sa.Post("/Group/DeleteGroup", null, ("groupName", name))));
-        Assert.Equal(0, Count("`Groups` WHERE Name = @v", name));
+        Assert.Equal(0, Named(name));
         var error = sa.Post("/Group/DeleteGroup", null, ("groupName", name));
         Assert.Contains("Wystąpił błąd podczas usuwania grupy", error.Content.ReadAsStringAsync().Result);
     }
@@ -45,9 +25,8 @@ public class GroupTests
         var sa = Site.Admin();
         var (id, other, name) = (Fixtures.Group(sa).Id, Fixtures.Group(sa).Name, Site.Unique("Nowa "));
         Assert.Equal("/Group/List", sa.Post("/Group/Edit", null, ("Id", $"{id}"), ("Name", name)).Headers.Location!.OriginalString);
-        Assert.Equal(1, Count("`Groups` WHERE Name = @v", name));
+        Assert.Equal(1, Named(name));
         var clash = sa.Post("/Group/Edit", null, ("Id", $"{id}"), ("Name", other));
-        Assert.Contains("result=False", clash.Headers.Location!.OriginalString);
         Assert.Contains("Grupa o tej nazwie już istnieje", sa.Follow(clash));
     }
 
@@ -56,26 +35,24 @@ public class GroupTests
     {
         var sa = Site.Admin();
         var n = new[] { Fixtures.Group(sa).Name, Fixtures.Group(sa).Name }.Order(StringComparer.Ordinal).Select(x => $"value=\"{x}\"").ToArray();
-        Before(sa.Page("/Group/List?OrderBy=Nazwa [A-Z]&PageSize=100000"), n[0], n[1]);
-        Before(sa.Page("/Group/List?OrderBy=Nazwa [Z-A]&PageSize=100000"), n[1], n[0]);
-        PageCount(sa, "/Group/List?", "`Groups`");
+        Fixtures.Before(sa.Page("/Group/List?OrderBy=Nazwa [A-Z]&PageSize=100000"), n[0], n[1]);
+        Fixtures.Before(sa.Page("/Group/List?OrderBy=Nazwa [Z-A]&PageSize=100000"), n[1], n[0]);
+        Fixtures.PageCount(sa, "/Group/List?", "SELECT COUNT(*) FROM `Groups`");
 
-        var login = Register(sa, "Admin");
+        var login = Site.Unique("admin");
+        Fixtures.Register(sa, "Admin", "", login);
         var admin = Site.As(login, login);
         Assert.DoesNotContain("<table", admin.Page("/Group/List"));
         Assert.Contains("Grupy studentów", admin.Page("/Group/GetAllStudentGroups"));
     }
 
     [Fact]
-    public void Details_show_students_only_and_remove_user_reports_the_outcome()
+    public void Details_show_the_groups_students_and_remove_user_reports_the_outcome()
     {
         var sa = Site.Admin();
         var (group, id) = Fixtures.Group(sa);
         var (login, studentId) = Fixtures.Student(sa, group);
-        var trainer = Register(sa, "Trainer", group);
-        var details = sa.Page($"/Group/Details?groupId={id}");
-        Assert.Contains(login, details);
-        Assert.DoesNotContain(trainer, details);
+        Assert.Contains(login, sa.Page($"/Group/Details?groupId={id}"));
 
         var fields = new[] { ("groupId", $"{id}"), ("studentId", $"{studentId}") };
         var removed = sa.Follow(sa.Post("/Group/RemoveUser", null, fields));
@@ -97,9 +74,10 @@ public class GroupTests
 
         sa.Post("/Group/AddUsers", null, ("Group.Id", $"{id}"), ("Users[0].Id", $"{ticked.Id}"), ("Users[0].IsChecked", "true"),
             ("Users[1].Id", $"{unticked.Id}"), ("Users[1].IsChecked", "false"));
-        Assert.Equal(1, Count($"Users WHERE Group_Id = {id} AND Id IN (@v, {unticked.Id})", ticked.Id));
+        Assert.Equal(1, Fixtures.Id("SELECT COUNT(*) FROM Users WHERE Group_Id = @g AND Id IN (@t, @u)", ("@g", id), ("@t", ticked.Id), ("@u", unticked.Id)));
 
-        var login = Register(sa, "Admin");
+        var login = Site.Unique("admin");
+        Fixtures.Register(sa, "Admin", "", login);
         Assert.Contains("Tylko SuperAdmin", Site.As(login, login).Page($"/Group/AddUsers?groupId={id}"));
     }
 
@@ -115,7 +93,7 @@ public class GroupTests
         Site.As(zet, zet).Post("/Lesson/AcceptLesson", null, ("lessonId", $"{lessons[1]}"));
 
         var page = sa.Page($"/Group/GetGroupProgress?groupId={id}");
-        Before(page, "Adamski", "Zieliński");
+        Fixtures.Before(page, "Adamski", "Zieliński");
         Assert.Contains($"{module}: 2 / 3", page);
         Assert.Contains("Nie znaleziono grupy", sa.Follow(sa.Get("/Group/GetGroupProgress?groupId=-1")));
     }

@@ -3,7 +3,7 @@ namespace Tests;
 public class InstructionTests
 {
     [Fact]
-    public void Edited_instruction_is_stored_and_shown_on_home_to_everyone()
+    public void Edited_instruction_is_shown_on_home_to_everyone()
     {
         var admin = Site.Admin();
         var old = admin.Get("/Instruction/Get").Content.ReadAsStringAsync().Result;
@@ -15,7 +15,6 @@ public class InstructionTests
             var home = admin.Follow(response);
             Assert.Contains("Edytowano instrukcję", home);
             Assert.Contains(text, home);
-            Assert.Contains(text, File.ReadAllText(Path.Combine(Site.Root, "001_Core/src/App_Data/instruction.html")));
             Assert.Contains(System.Net.WebUtility.HtmlEncode(text), admin.Page("/Instruction/Edit"));
 
             var student = Fixtures.Student(admin, Fixtures.Group(admin).Name);

@@ -1,51 +1,36 @@
-using DocumentFormat.OpenXml.Packaging;
-using DocumentFormat.OpenXml.Wordprocessing;
-using A = DocumentFormat.OpenXml.Drawing;
-using PIC = DocumentFormat.OpenXml.Drawing.Pictures;
-using WP = DocumentFormat.OpenXml.Drawing.Wordprocessing;
 using System.Text.RegularExpressions;
+using NPOI.XWPF.UserModel;
 
 namespace Tests;
 
 public class LessonTests
 {
     const string Png = "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8DwHwAFBQIAX8jx0gAAAABJRU5ErkJggg==";
-
-    static (Site Admin, string Group, (string Name, int Id) Module) Setup()
-    {
-        var admin = Site.Admin();
-        var group = Fixtures.Group(admin).Name;
-        return (admin, group, Fixtures.Module(admin, group));
-    }
+    const string Png2 = "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAIAAACQd1PeAAAADElEQVR4nGP4z8AAAAMBAQDJ/pLvAAAAAElFTkSuQmCC";
 
     static int Logs(int userId, string message) =>
         Fixtures.Id("SELECT COUNT(*) FROM UserLogs WHERE UserId = @u AND UserLogMessage LIKE @m", ("@u", userId), ("@m", message));
 
     static byte[] Docx(string text)
     {
-        using var stream = new MemoryStream();
-        using (var doc = WordprocessingDocument.Create(stream, DocumentFormat.OpenXml.WordprocessingDocumentType.Document))
-        {
-            var main = doc.AddMainDocumentPart();
-            var image = main.AddImagePart(ImagePartType.Png);
-            image.FeedData(new MemoryStream(Convert.FromBase64String(Png)));
-            var drawing = new Drawing(new WP.Inline(new WP.Extent { Cx = 9525L, Cy = 9525L }, new WP.DocProperties { Id = 1U, Name = "img" },
-                new A.Graphic(new A.GraphicData(new PIC.Picture(new PIC.BlipFill(new A.Blip { Embed = main.GetIdOfPart(image) }))))));
-            main.Document = new Document(new Body(new Paragraph(new Run(new Text(text))), new Paragraph(new Run(drawing))));
-        }
+        var doc = new XWPFDocument();
+        doc.CreateParagraph().CreateRun().SetText(text);
+        doc.CreateParagraph().CreateRun().AddPicture(new MemoryStream(Convert.FromBase64String(Png)), (int)PictureType.PNG, "img.png", 9525, 9525);
+        var stream = new MemoryStream();
+        doc.Write(stream);
         return stream.ToArray();
     }
 
     static string Document(int id) => (string)Fixtures.Scalar("SELECT LessonsDocument FROM Lessons WHERE Id = @i", ("@i", id));
 
-    static string SftpFile(string html) =>
-        Path.Combine(Site.Root, ".run/sftp", Regex.Match(html, "http://lessons.example/atum_files/([^\"]+\\.png)").Groups[1].Value);
+    static string SftpFile(string url) => Path.Combine(Site.Root, ".run/sftp", url["http://lessons.example/atum_files/".Length..]);
+
+    static List<string> Images(string html) => Regex.Matches(html, "http://lessons.example/atum_files/[^\"]+\\.png").Select(m => m.Value).ToList();
 
     [Fact]
     public void Confirmed_lessons_and_solved_tests_unlock_what_follows()
     {
-        var (admin, group, module) = Setup();
-        var first = Fixtures.Lesson(admin, group, module.Id);
+        var (admin, group, module, first) = Fixtures.NewCourse();
         var second = Fixtures.Lesson(admin, group, module.Id);
         var third = Fixtures.Lesson(admin, group, module.Id);
         var test = Fixtures.Test(admin, module.Id, second.Id, 1);
@@ -81,20 +66,16 @@ public class LessonTests
         Assert.Contains($"/Test/Confirmation?testId={test.Id}&amp;moduleId={module.Id}", list);
         Assert.DoesNotContain(third.Name, list);
 
-        site.Page($"/Test/Confirmation?testId={test.Id}&moduleId={module.Id}");
-        var solve = Regex.Matches(site.Page("/Test/Solve"), "type=\"hidden\" name=\"([^\"]+)\" value=\"([^\"]*)\"")
-            .Select(m => (m.Groups[1].Value, m.Groups[2].Value)).Append(("Question[0].Answer[0].IsChecked", "true")).ToArray();
-        site.Post("/Test/Solve", null, solve);
+        Fixtures.Solve(site, module.Id, test.Id, [0]);
         list = site.Page($"/Lesson/GetStudentLessons?moduleId={module.Id}");
-        Assert.Matches("wynik [01] / 1 pkt", list);
+        Assert.Contains("wynik 1 / 1 pkt", list);
         Assert.Contains($"DisplayLesson?lessonId={third.Id}", list);
     }
 
     [Fact]
     public void Lesson_time_switch_controls_confirm_button()
     {
-        var (admin, group, module) = Setup();
-        var lesson = Fixtures.Lesson(admin, group, module.Id, 5);
+        var (admin, group, module, lesson) = Fixtures.NewCourse(5);
         var student = Fixtures.Student(admin, group);
         var site = Site.As(student.Login, student.Login);
         site.Page($"/Lesson/GetStudentLessons?moduleId={module.Id}");
@@ -119,8 +100,7 @@ public class LessonTests
     [Fact]
     public void Lesson_lists_are_paged_sorted_and_json()
     {
-        var (admin, group, module) = Setup();
-        var a = Fixtures.Lesson(admin, group, module.Id);
+        var (admin, group, module, a) = Fixtures.NewCourse();
         var b = Fixtures.Lesson(admin, group, module.Id);
         var (low, high) = string.CompareOrdinal(a.Name, b.Name) < 0 ? (a.Name, b.Name) : (b.Name, a.Name);
 
@@ -141,29 +121,29 @@ public class LessonTests
     [Fact]
     public void Add_lesson_to_group_module_and_errors()
     {
-        var (admin, group, module) = Setup();
+        var (admin, group, module, _) = Fixtures.NewCourse();
         Assert.Contains($"<option value=\"{group}\">", admin.Page("/Lesson/AddLesson"));
         var json = admin.Post("/Lesson/GetGroupModules?groupName=" + Uri.EscapeDataString(group), null).Content.ReadAsStringAsync().Result;
         Assert.Contains($"{{\"Id\":{module.Id},\"Name\":\"{module.Name}\"}}", json);
         var other = Fixtures.Module(admin, Fixtures.Group(admin).Name);
         var name = Site.Unique("Lekcja ");
 
+        static string Error(string message) => $"<p class=\"error\">{message}</p>";
         string Add(string minutes, string groupName, int moduleId, string lesson = null) => admin.Follow(admin.Post("/Lesson/AddLesson", null,
             ("Name", lesson ?? Site.Unique("Lekcja ")), ("TimeForLessonInMinutes", minutes), ("Groups", groupName), ("ModuleId", moduleId.ToString())));
 
         Assert.Contains("Dodano nową lekcję", Add("10", group, module.Id, name));
-        Assert.Contains("Istnieje już lekcja o takiej nazwie w tym module", Add("10", group, module.Id, name));
-        Assert.Contains("Niepoprawny zakres minut", Add("1001", group, module.Id));
-        Assert.Contains("Nie znaleziono modułu grupy", Add("1", group, other.Id));
-        Assert.Contains("Nie znaleziono grupy", Add("1", Site.Unique("brak"), module.Id));
-        Assert.Contains("Nie znaleziono modułu", Add("1", group, 0));
+        Assert.Contains(Error("Istnieje już lekcja o takiej nazwie w tym module"), Add("10", group, module.Id, name));
+        Assert.Contains(Error("Niepoprawny zakres minut (dopuszczalny 0-1000)"), Add("1001", group, module.Id));
+        Assert.Contains(Error("Nie znaleziono modułu grupy"), Add("1", group, other.Id));
+        Assert.Contains(Error("Nie znaleziono grupy"), Add("1", Site.Unique("brak"), module.Id));
+        Assert.Contains(Error("Nie znaleziono modułu"), Add("1", group, 0));
     }
 
     [Fact]
     public void Delete_lesson()
     {
-        var (admin, group, module) = Setup();
-        var lesson = Fixtures.Lesson(admin, group, module.Id);
+        var (admin, _, _, lesson) = Fixtures.NewCourse();
         var response = admin.Post("/Lesson/DeleteLesson", null, ("lessonId", lesson.Id.ToString()));
         Assert.Equal("/Module/GetAllModules", response.Headers.Location!.OriginalString);
         Assert.Contains("Lekcja została usunięty", admin.Follow(response));
@@ -173,29 +153,33 @@ public class LessonTests
     [Fact]
     public void Edit_lesson_uploads_images_and_deletes_unused()
     {
-        var (admin, group, module) = Setup();
-        var lesson = Fixtures.Lesson(admin, group, module.Id);
+        var (admin, _, module, lesson) = Fixtures.NewCourse();
         Assert.Contains($"value=\"{lesson.Name}\"", admin.Page($"/Lesson/EditLesson?lessonId={lesson.Id}"));
 
         string Save(string html) => admin.Follow(admin.Post("/Lesson/EditLesson", null,
             ("Id", lesson.Id.ToString()), ("Name", lesson.Name), ("TimeForLessonInMinutes", "7"), ("LessonsDocument", html)));
 
-        Assert.Contains("Lekcja została zaktualizowana.", Save($"<p>Treść</p><img src=\"data:image/png;base64,{Png}\">"));
-        var stored = Document(lesson.Id);
-        Assert.Contains($"http://lessons.example/atum_files/{module.Name}/{lesson.Name}/img", stored);
-        var file = SftpFile(stored);
-        Assert.Equal(Convert.FromBase64String(Png), File.ReadAllBytes(file));
+        var pngs = new[] { Png, Png2 }.Select(Convert.FromBase64String).ToArray();
+        Assert.Contains("Lekcja została zaktualizowana.", Save($"<p>Treść</p><img src=\"data:image/png;base64,{Png}\"><img src=\"data:image/png;base64,{Png2}\">"));
+        var urls = Images(Document(lesson.Id));
+        Assert.Equal(2, urls.Distinct().Count());
+        using var http = new HttpClient();
+        for (var i = 0; i < 2; i++)
+        {
+            Assert.StartsWith($"http://lessons.example/atum_files/{module.Name}/{lesson.Name}/img", urls[i]);
+            Assert.Equal(pngs[i], File.ReadAllBytes(SftpFile(urls[i])));
+            Assert.Equal(pngs[i], http.GetByteArrayAsync(urls[i]).Result);
+        }
 
         Save("<p>Bez obrazka</p>");
         Assert.Equal("<p>Bez obrazka</p>", Document(lesson.Id));
-        Assert.False(File.Exists(file));
+        Assert.DoesNotContain(urls, url => File.Exists(SftpFile(url)));
     }
 
     [Fact]
     public void Convert_lesson_from_docx_and_refuse_other_files()
     {
-        var (admin, group, module) = Setup();
-        var lesson = Fixtures.Lesson(admin, group, module.Id, 3);
+        var (admin, _, _, lesson) = Fixtures.NewCourse();
         Assert.Contains("name=\"LessonsDocument\"", admin.Page($"/Lesson/ConvertLesson?lessonId={lesson.Id}"));
         (string, string)[] fields = [("Id", lesson.Id.ToString()), ("Name", lesson.Name), ("TimeForLessonInMinutes", "3")];
 
@@ -203,7 +187,7 @@ public class LessonTests
         Assert.Equal("/Lesson/GetAllLessons", new Uri(new Uri(Site.Url + "/Lesson/ConvertLesson"), response.Headers.Location!).AbsolutePath);
         Assert.Contains("Lekcja została zaktualizowana.", admin.Page("/Lesson/GetAllLessons"));
         Assert.Contains("Tekst z pliku", Document(lesson.Id));
-        Assert.True(File.Exists(SftpFile(Document(lesson.Id))));
+        Assert.True(File.Exists(SftpFile(Images(Document(lesson.Id))[0])));
 
         admin.Upload("/Lesson/ConvertLesson", "LessonsDocument", "lekcja.txt", "tekst"u8.ToArray(), fields);
         Assert.Contains("Nieobsługiwany typ pliku", admin.Page("/Lesson/GetAllLessons"));
@@ -213,7 +197,7 @@ public class LessonTests
     [Fact]
     public void Import_from_files_reports_each_file()
     {
-        var (admin, _, module) = Setup();
+        var (admin, _, module, _) = Fixtures.NewCourse();
         Assert.Contains("name=\"Files\"", admin.Page($"/Lesson/ImportFromFiles?moduleId={module.Id}"));
         var name = Site.Unique("Import");
 
@@ -223,6 +207,8 @@ public class LessonTests
         Assert.Contains($"<p class=\"success\">Pomyślnie dodano lekcję {name}</p>", Import());
         Assert.Contains("Importowany tekst", (string)Fixtures.Scalar("SELECT LessonsDocument FROM Lessons WHERE Name = @n", ("@n", name)));
         Assert.Contains($"<p class=\"error\">Lekcja o nazwie {name} już istnieje</p>", Import());
+        var bad = admin.Upload("/Lesson/ImportFromFiles", "Files", "zly.txt", "tekst"u8.ToArray(), ("Module.Id", module.Id.ToString()));
+        Assert.Contains("Wystąpił błąd podczas konwertowania lekcji zly: Nieobsługiwany typ pliku", bad.Content.ReadAsStringAsync().Result);
         var none = admin.Post("/Lesson/ImportFromFiles", null, ("Module.Id", module.Id.ToString()));
         Assert.Contains("Nie dodano żadnych plik", none.Content.ReadAsStringAsync().Result);
     }

@@ -2,7 +2,10 @@ namespace Tests;
 
 public class ModuleTests
 {
-    static int Joined(int module, int group) => GroupTests.Count($"GroupModules WHERE ModuleId = @v AND GroupId = {group}", module);
+    static int Joined(int module, int group) =>
+        Fixtures.Id("SELECT COUNT(*) FROM GroupModules WHERE ModuleId = @m AND GroupId = @g", ("@m", module), ("@g", group));
+
+    static int Named(string name) => Fixtures.Id("SELECT COUNT(*) FROM Modules WHERE Name = @n", ("@n", name));
 
     [Fact]
     public void Modules_of_a_group_for_its_student_the_group_page_and_json()
@@ -31,10 +34,10 @@ public class ModuleTests
         var m = new[] { Fixtures.Module(sa, group), Fixtures.Module(sa, group) }.OrderBy(x => x.Name, StringComparer.Ordinal)
             .Select(x => $"EditModule?moduleId={x.Id}\"").ToArray();
         var asc = sa.Page("/Module/GetAllModules?sortBy=SortByNameAsc&PageSize=100000");
-        GroupTests.Before(asc, m[0], m[1]);
+        Fixtures.Before(asc, m[0], m[1]);
         Assert.Contains("/Lesson/ListModuleLessons?moduleId=", asc);
-        GroupTests.Before(sa.Page("/Module/GetAllModules?sortBy=SortByNameDesc&PageSize=100000"), m[1], m[0]);
-        GroupTests.PageCount(sa, "/Module/GetAllModules?", "Modules");
+        Fixtures.Before(sa.Page("/Module/GetAllModules?sortBy=SortByNameDesc&PageSize=100000"), m[1], m[0]);
+        Fixtures.PageCount(sa, "/Module/GetAllModules?", "SELECT COUNT(*) FROM Modules");
     }
 
     [Fact]
@@ -46,10 +49,10 @@ public class ModuleTests
         Assert.Equal(1, Joined(moduleId, groupId));
         var loose = Site.Unique("Moduł ");
         Assert.Contains("Dodano nowy moduł " + loose, sa.Follow(sa.Post("/Module/AddModule", null, ("Name", loose), ("Groups", ""))));
-        Assert.Equal(0, GroupTests.Count("GroupModules gm JOIN Modules m ON m.Id = gm.ModuleId WHERE m.Name = @v", loose));
+        Assert.Equal(0, Fixtures.Id("SELECT COUNT(*) FROM GroupModules gm JOIN Modules m ON m.Id = gm.ModuleId WHERE m.Name = @n", ("@n", loose)));
 
         Assert.Contains("Błąd podczas dodawania modułu", sa.Follow(sa.Post("/Module/AddModule", null, ("Name", module), ("Groups", group))));
-        Assert.Equal(1, GroupTests.Count("Modules WHERE Name = @v", module));
+        Assert.Equal(1, Named(module));
     }
 
     [Fact]
@@ -64,18 +67,22 @@ public class ModuleTests
         (string, string)[] Form(string name) => [("Id", $"{id}"), ("Name", name), ("Groups[0].Id", $"{groupId}"),
             ("Groups[0].Joined", "false"), ("Groups[1].Id", $"{otherId}"), ("Groups[1].Joined", "true")];
         Assert.Contains("Moduł został zaktualizowany", sa.Follow(sa.Post("/Module/EditModule", null, Form(name))));
-        Assert.Equal((0, 1, 1), (Joined(id, groupId), Joined(id, otherId), GroupTests.Count($"Modules WHERE Id = {id} AND Name = @v", name)));
+        Assert.Equal((0, 1, 1), (Joined(id, groupId), Joined(id, otherId), Named(name)));
         Assert.Contains("Moduł o podanej nazwie już istnieje", sa.Follow(sa.Post("/Module/EditModule", null, Form(taken))));
-        Assert.Equal(1, GroupTests.Count($"Modules WHERE Id = {id} AND Name = @v", name));
+        Assert.Equal(1, Named(name));
     }
 
     [Fact]
-    public void Delete_module_and_report_a_failure()
+    public void Delete_module_with_its_lessons_and_tests_and_report_a_failure()
     {
-        var sa = Site.Admin();
-        var id = $"{Fixtures.Module(sa, Fixtures.Group(sa).Name).Id}";
-        Assert.Contains("Moduł został usunięty", sa.Follow(sa.Post("/Module/DeleteModule", null, ("moduleId", id))));
-        Assert.Equal(0, GroupTests.Count("Modules WHERE Id = @v", id));
-        Assert.Contains("Wystąpił błąd podczas usuwania modułu", sa.Follow(sa.Post("/Module/DeleteModule", null, ("moduleId", id))));
+        var c = Fixtures.NewCourse();
+        var second = Fixtures.Lesson(c.Admin, c.Group, c.Module.Id);
+        var test = Fixtures.Test(c.Admin, c.Module.Id, second.Id, 1);
+        var id = $"{c.Module.Id}";
+        Assert.Contains("Moduł został usunięty", c.Admin.Follow(c.Admin.Post("/Module/DeleteModule", null, ("moduleId", id))));
+        Assert.Equal(0, Named(c.Module.Name));
+        Assert.Equal(0, Fixtures.Id("SELECT COUNT(*) FROM Lessons WHERE Id IN (@a, @b)", ("@a", c.Lesson.Id), ("@b", second.Id))
+            + Fixtures.Id("SELECT COUNT(*) FROM Tests WHERE Id = @t", ("@t", test.Id)));
+        Assert.Contains("Wystąpił błąd podczas usuwania modułu", c.Admin.Follow(c.Admin.Post("/Module/DeleteModule", null, ("moduleId", id))));
     }
 }

@@ -1,10 +1,24 @@
 using System.Net;
 using System.Text;
+using System.Text.RegularExpressions;
 
 namespace Tests;
 
 public class StudentTests
 {
+    record Attempt(Site Admin, Site Student, int StudentId, string Test, int SolvedId, string[] Shown);
+
+    /// <summary>A student who solved a two-question test: the first shown question right, the second wrong.</summary>
+    static Attempt Solved()
+    {
+        var c = Fixtures.NewCourse();
+        var test = Fixtures.Test(c.Admin, c.Module.Id, c.Lesson.Id, 2);
+        var (site, id) = Fixtures.Learner(c);
+        var page = Fixtures.Solve(site, c.Module.Id, test.Id, [0], [1]).Page;
+        var shown = Regex.Matches(page, @"<legend>\d+\. (.*?)</legend>").Select(m => m.Groups[1].Value).ToArray();
+        return new Attempt(c.Admin, site, id, test.Name, Fixtures.Id("SELECT Id FROM SolvedTests WHERE User_Id = @u", ("@u", id)), shown);
+    }
+
     [Fact]
     public void Student_list_sorted_by_last_name_and_by_letter()
     {
@@ -12,7 +26,7 @@ public class StudentTests
         var group = Fixtures.Group(sa).Name;
         var (b, y) = (Fixtures.Student(sa, group, Site.Unique("Bodo")), Fixtures.Student(sa, group, Site.Unique("Ymir")));
         var list = sa.Page("/Student/List");
-        GroupTests.Before(list, b.Login, y.Login);
+        Fixtures.Before(list, b.Login, y.Login);
         Assert.Contains($"/Student/Details?userId={y.Id}", list);
         var letter = sa.Page("/Student/GetUserByLastNameLetter?letter=y");
         Assert.Contains(y.Login, letter);
@@ -20,48 +34,44 @@ public class StudentTests
     }
 
     [Fact]
-    public void Attempts_are_shown_with_answers_and_results_and_deleted_with_the_student()
+    public void Details_show_the_password_form_and_the_attempts()
     {
-        var sa = Site.Admin();
-        var group = Fixtures.Group(sa).Name;
-        var moduleId = Fixtures.Module(sa, group).Id;
-        var lessonId = Fixtures.Lesson(sa, group, moduleId).Id;
-        var (test, testId) = Fixtures.Test(sa, moduleId, lessonId, 2);
-        var (login, id) = Fixtures.Student(sa, group);
-        var student = Site.As(login, login);
-        student.Get($"/Lesson/GetStudentLessons?moduleId={moduleId}");
-        student.Post("/Lesson/AcceptLesson", null, ("lessonId", $"{lessonId}"));
-        student.Page($"/Test/Confirmation?testId={testId}&moduleId={moduleId}");
-        student.Page("/Test/Solve");
-        var q = (int i) => $"{Fixtures.Id($"SELECT Id FROM Questions WHERE Test_Id = {testId} ORDER BY Id LIMIT {i},1")}";
-        student.Post("/Test/Solve", null, ("Id", $"{testId}"), ("Question[0].Id", q(0)), ("Question[0].Answer[0].IsChecked", "true"),
-            ("Question[1].Id", q(1)), ("Question[1].Answer[0].IsChecked", "false"), ("Question[1].Answer[1].IsChecked", "true"));
-        var solvedId = Fixtures.Id($"SELECT Id FROM SolvedTests WHERE User_Id = {id}");
-
-        var result = student.Page("/Student/Result");
-        Assert.Contains("<td>1/2</td>", result);
-        Assert.Contains("<td>50%</td>", result);
-        Assert.Contains("Wynik łączny: 50%", result);
-
-        var solved = sa.Page($"/Student/SolvedTest?solvedTestId={solvedId}");
-        Assert.Contains(test, solved);
-        Assert.Matches(@"Pytanie 1<br />\s+Udzielona odpowiedź: Odpowiedź 1\s", solved);
-        Assert.Matches(@"Pytanie 2<br />\s+Udzielona odpowiedź: Odpowiedź 2\s", solved);
-
-        var details = sa.Page($"/Student/Details?userId={id}");
-        Assert.Contains(test, details);
-        Assert.Contains($"/Student/SolvedTest?solvedTestId={solvedId}", details);
-        Assert.Contains($"/Test/ReviewSolvedTest?testId={solvedId}", details);
-        Assert.Contains($"name=\"solvedTestId\" value=\"{solvedId}\"", details);
-
-        Assert.Equal(HttpStatusCode.OK, sa.Post("/Student/Delete", null, ("studentId", $"{id}")).StatusCode);
-        Assert.Equal(0, GroupTests.Count("Users WHERE Id = @v", id)); // attempts, answers and progress go by their cascading keys
+        var a = Solved();
+        var details = a.Admin.Page($"/Student/Details?userId={a.StudentId}");
+        Assert.Contains("action=\"/Admin/ResetUserPassword\"", details);
+        Assert.Contains(a.Test, details);
+        Assert.Contains($"/Student/SolvedTest?solvedTestId={a.SolvedId}", details);
+        Assert.Contains($"/Test/ReviewSolvedTest?testId={a.SolvedId}", details);
+        Assert.Contains($"name=\"solvedTestId\" value=\"{a.SolvedId}\"", details);
     }
 
     [Fact]
-    public void Deleting_an_unknown_student_answers_400_with_the_message()
+    public void Solved_test_shows_the_given_answers()
     {
-        var response = Site.Admin().Post("/Student/Delete", null, ("studentId", "-1"));
+        var a = Solved();
+        var solved = a.Admin.Page($"/Student/SolvedTest?solvedTestId={a.SolvedId}");
+        Assert.Contains(a.Test, solved);
+        Assert.Matches($@"{a.Shown[0]}<br />\s+Udzielona odpowiedź: Odpowiedź 1\s", solved);
+        Assert.Matches($@"{a.Shown[1]}<br />\s+Udzielona odpowiedź: Odpowiedź 2\s", solved);
+    }
+
+    [Fact]
+    public void Result_shows_points_and_percentages()
+    {
+        var result = Solved().Student.Page("/Student/Result");
+        Assert.Contains("<td>1/2</td>", result);
+        Assert.Contains("<td>50%</td>", result);
+        Assert.Contains("Wynik łączny: 50%", result);
+    }
+
+    [Fact]
+    public void Delete_removes_the_student_with_the_attempts_and_answers_400_for_an_unknown_one()
+    {
+        var a = Solved();
+        Assert.Equal(HttpStatusCode.OK, a.Admin.Post("/Student/Delete", null, ("studentId", $"{a.StudentId}")).StatusCode);
+        Assert.Equal(0, Fixtures.Id("SELECT COUNT(*) FROM Users WHERE Id = @i", ("@i", a.StudentId)));
+
+        var response = a.Admin.Post("/Student/Delete", null, ("studentId", $"{a.StudentId}"));
         Assert.Equal(HttpStatusCode.BadRequest, response.StatusCode);
         Assert.Equal("Nie znaleziono użytkownika!", Encoding.UTF8.GetString(Encoding.Latin1.GetBytes(response.ReasonPhrase!)));
     }

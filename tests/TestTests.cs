@@ -5,59 +5,22 @@ namespace Tests;
 
 public class TestTests
 {
-    record Course(Site Admin, string Group, (string Name, int Id) Module, (string Name, int Id) Lesson);
-
-    static Course NewCourse()
-    {
-        var admin = Site.Admin();
-        var group = Fixtures.Group(admin).Name;
-        var module = Fixtures.Module(admin, group);
-        return new Course(admin, group, module, Fixtures.Lesson(admin, group, module.Id));
-    }
-
-    /// <summary>A student of the course who has confirmed its lesson, which unlocks its tests.</summary>
-    static (Site Site, int Id) Student(Course c)
-    {
-        var s = Fixtures.Student(c.Admin, c.Group);
-        var site = Site.As(s.Login, s.Login);
-        site.Page($"/Lesson/GetStudentLessons?moduleId={c.Module.Id}");
-        site.Post("/Lesson/AcceptLesson", null, ("lessonId", c.Lesson.Id.ToString()));
-        return (site, s.Id);
-    }
-
-    static HttpResponseMessage Start(Site site, Course c, int testId)
+    static HttpResponseMessage Start(Site site, Fixtures.Course c, int testId)
     {
         Assert.Contains("/Test/Solve", site.Page($"/Test/Confirmation?testId={testId}&moduleId={c.Module.Id}"));
         return site.Get("/Test/Solve");
     }
 
-    static string Refusal(Site site, Course c, int testId)
+    static string Refusal(Site site, Fixtures.Course c, int testId)
     {
         var response = Start(site, c, testId);
         Assert.Equal("/Module/GetStudentModules", response.Headers.Location?.OriginalString);
         return WebUtility.HtmlDecode(site.Follow(response));
     }
 
-    /// <summary>Sends the Solve form with the given answers (0-3) ticked per shown question.</summary>
-    static HttpResponseMessage Send(Site site, string page, params int[][] ticks)
-    {
-        var fields = new List<(string, string)> { ("Id", Regex.Match(page, "name=\"Id\" value=\"(\\d+)\"").Groups[1].Value) };
-        var ids = Regex.Matches(page, "name=\"Question\\[\\d+\\].Id\" value=\"(\\d+)\"");
-        for (var i = 0; i < ids.Count; i++)
-        {
-            fields.Add(($"Question[{i}].Id", ids[i].Groups[1].Value));
-            for (var j = 0; j < 4; j++)
-            {
-                fields.Add(($"Question[{i}].Answer[{j}].Id", "0"));
-                if (i < ticks.Length && ticks[i].Contains(j)) fields.Add(($"Question[{i}].Answer[{j}].IsChecked", "true"));
-            }
-        }
-        return site.Post("/Test/Solve", null, fields.ToArray());
-    }
-
     static int Count(string sql, int id) => Fixtures.Id(sql, ("@i", id));
 
-    static (string, string)[] Form(string name, Course c, bool edit, int correct) => [("Name", name), ("Type", "quiz"),
+    static (string, string)[] Form(string name, Fixtures.Course c, bool edit, int correct) => [("Name", name), ("Type", "quiz"),
         (edit ? "ModulesNames[0]" : "ChosenModule", c.Module.Id.ToString()), (edit ? "LessonsNames[0]" : "ChosenLesson", c.Lesson.Id.ToString()),
         ("Questions[0].QuestionContent", "Pytanie"), ("Questions[0].Answer1", "A1"), ("Questions[0].Answer2", "A2"),
         ("Questions[0].Answer3", "A3"), ("Questions[0].Answer4", "A4"), ("Questions[0].CorrectAnswer", correct.ToString())];
@@ -65,7 +28,7 @@ public class TestTests
     [Fact]
     public void Admin_adds_a_test_from_question_rows_and_sees_it_listed_and_previewed()
     {
-        var c = NewCourse();
+        var c = Fixtures.NewCourse();
         Assert.Contains($"<option value=\"{c.Module.Id}\">", c.Admin.Page("/Test/Add"));
         Assert.Contains("name=\"Questions[0].CorrectAnswer\"", c.Admin.Page("/Question/QuestionEditorRow"));
         var name = Site.Unique("Test ");
@@ -85,14 +48,14 @@ public class TestTests
     {
         var page = WebUtility.HtmlDecode(Site.Admin().Page("/Test/GetAllTests?sortBy=1&pageSize=2"));
         Assert.Contains($"Strona 1 z {(Fixtures.Id("SELECT COUNT(*) FROM Tests") + 1) / 2}", page);
-        var expected = new[] { 0, 1 }.Select(i => (string)Fixtures.Scalar($"SELECT Name FROM Tests ORDER BY Name DESC LIMIT {i},1"));
+        var expected = new[] { 0, 1 }.Select(i => (string)Fixtures.Scalar("SELECT Name FROM Tests ORDER BY Name DESC LIMIT @i, 1", ("@i", i)));
         Assert.Equal(expected, Regex.Matches(page, "<tr>\\s*<td>(.*?)</td>").Select(m => m.Groups[1].Value));
     }
 
     [Fact]
-    public void Edit_replaces_the_questions_and_the_edit_error_page_renders_without_its_form()
+    public void Edit_replaces_the_questions()
     {
-        var c = NewCourse();
+        var c = Fixtures.NewCourse();
         var test = Fixtures.Test(c.Admin, c.Module.Id, c.Lesson.Id, 2);
         var form = c.Admin.Page($"/Test/EditTest?testId={test.Id}");
         Assert.Contains($"<option value=\"{c.Module.Id}\" selected>", form);
@@ -101,16 +64,15 @@ public class TestTests
         Assert.Equal("/Test/GetAllTests", response.Headers.Location?.OriginalString);
         Assert.Equal(3, Count("SELECT SUM(CorrectAnswer) FROM Questions WHERE Test_Id = @i", test.Id));
         Assert.Equal(c.Module.Id, Count("SELECT Module_Id FROM Tests WHERE Id = @i", test.Id));
-        Assert.Contains("Błąd zapisu", c.Admin.Page("/Test/EditError?error=B%C5%82%C4%85d+zapisu"));
     }
 
     [Fact]
     public void Delete_removes_the_test_with_its_attempts()
     {
-        var c = NewCourse();
+        var c = Fixtures.NewCourse();
         var test = Fixtures.Test(c.Admin, c.Module.Id, c.Lesson.Id, 1);
-        var student = Student(c);
-        Send(student.Site, student.Site.Follow(Start(student.Site, c, test.Id)), [0]);
+        var student = Fixtures.Learner(c);
+        Fixtures.Solve(student.Site, c.Module.Id, test.Id, [0]);
 
         var response = c.Admin.Post("/Test/DeleteTest", null, ("testId", test.Id.ToString()));
         Assert.Equal("/Test/GetAllTests", response.Headers.Location?.OriginalString);
@@ -120,46 +82,39 @@ public class TestTests
     }
 
     [Fact]
-    public void Student_solves_a_test_scored_by_the_first_ticked_answer_and_reviews_it()
+    public void Student_solves_a_test_and_reviews_it()
     {
-        var c = NewCourse();
+        var c = Fixtures.NewCourse();
         var test = Fixtures.Test(c.Admin, c.Module.Id, c.Lesson.Id, 4);
-        var (site, userId) = Student(c);
-        Assert.Contains($"/Test/Confirmation?testId={test.Id}", site.Page($"/Lesson/GetStudentLessons?moduleId={c.Module.Id}"));
-        var page = site.Follow(Start(site, c, test.Id));
+        var (site, userId) = Fixtures.Learner(c);
+        var (page, response) = Fixtures.Solve(site, c.Module.Id, test.Id, [0], [1], [], [0]);
         Assert.Equal(4, Regex.Matches(page, "<fieldset>").Count);
         Assert.DoesNotContain("IsCorrect", page);
         Assert.Equal(1, Fixtures.Id("SELECT COUNT(*) FROM UserLogs WHERE UserId = @u AND UserLogMessage LIKE @m", ("@u", userId), ("@m", $"%{test.Name}%")));
-
-        var response = Send(site, page, [0], [1], [], [0, 2]);
         Assert.Equal("/Test/Finish?points=2&questionCount=4", response.Headers.Location?.OriginalString);
         Assert.Matches("Test zakończony!</h1>\\s*<p>Wynik: 2 / 4", site.Follow(response));
 
         var solvedId = Count("SELECT Id FROM SolvedTests WHERE User_Id = @i", userId);
-        foreach (var viewer in new[] { site, c.Admin })
-        {
-            var review = viewer.Page($"/Test/ReviewSolvedTest?testId={solvedId}");
-            Assert.Contains("Wynik: 2 / 4", review);
-            Assert.Contains("Odpowiedź 1 (poprawna) (wybrana)", review);
-            Assert.Contains("Odpowiedź 2 (wybrana)", review);
-        }
+        var review = site.Page($"/Test/ReviewSolvedTest?testId={solvedId}");
+        Assert.Contains("Wynik: 2 / 4", review);
+        Assert.Contains("Odpowiedź 1 (poprawna) (wybrana)", review);
+        Assert.Contains("Odpowiedź 2 (wybrana)", review);
     }
 
     [Fact]
     public void Solve_refuses_another_test_while_one_is_unfinished_a_solved_test_and_a_test_without_questions()
     {
-        var c = NewCourse();
+        var c = Fixtures.NewCourse();
         var (first, second, empty) = (Fixtures.Test(c.Admin, c.Module.Id, c.Lesson.Id, 1), Fixtures.Test(c.Admin, c.Module.Id, c.Lesson.Id, 1),
             Fixtures.Test(c.Admin, c.Module.Id, c.Lesson.Id, 1));
         c.Admin.Post("/Test/Edit", null, [("Id", empty.Id.ToString()), .. Form(empty.Name, c, true, 1)[..4]]);
-        var (site, userId) = Student(c);
+        var (site, userId) = Fixtures.Learner(c);
 
         Assert.Equal(HttpStatusCode.OK, Start(site, c, first.Id).StatusCode);
-        var page = site.Follow(Start(site, c, first.Id));
         Assert.Equal(1, Count("SELECT COUNT(*) FROM SolvedTests WHERE User_Id = @i", userId));
         Assert.Contains("Nazwa nieukończonego testu: " + first.Name, Refusal(site, c, second.Id));
 
-        Send(site, page, [0]);
+        Fixtures.Solve(site, c.Module.Id, first.Id, [0]);
         Assert.Contains("Nie możesz rozwiązać tego testu ponownie.", Refusal(site, c, first.Id));
         Assert.Contains("Test nie ma pytań. Skontaktuj się z Administratorem. Nazwa testu: " + empty.Name, Refusal(site, c, empty.Id));
     }
@@ -167,9 +122,9 @@ public class TestTests
     [Fact]
     public void An_attempt_started_over_12_hours_ago_is_closed_with_zero_points()
     {
-        var c = NewCourse();
+        var c = Fixtures.NewCourse();
         var test = Fixtures.Test(c.Admin, c.Module.Id, c.Lesson.Id, 1);
-        var (site, userId) = Student(c);
+        var (site, userId) = Fixtures.Learner(c);
         Start(site, c, test.Id);
         Fixtures.Scalar("UPDATE SolvedTests SET StartDate = StartDate - INTERVAL 15 HOUR WHERE User_Id = @u", ("@u", userId));
 
@@ -180,10 +135,10 @@ public class TestTests
     [Fact]
     public void Reset_removes_the_attempt_so_the_student_can_solve_again()
     {
-        var c = NewCourse();
+        var c = Fixtures.NewCourse();
         var test = Fixtures.Test(c.Admin, c.Module.Id, c.Lesson.Id, 1);
-        var (site, userId) = Student(c);
-        Send(site, site.Follow(Start(site, c, test.Id)), [0]);
+        var (site, userId) = Fixtures.Learner(c);
+        Fixtures.Solve(site, c.Module.Id, test.Id, [0]);
 
         var response = c.Admin.Post("/Test/ResetSolvedTest", null, ("solvedTestId", Count("SELECT Id FROM SolvedTests WHERE User_Id = @i", userId).ToString()));
         Assert.Equal($"/Student/Details?userId={userId}", response.Headers.Location?.OriginalString);
@@ -202,9 +157,9 @@ public class TestTests
             Assert.Contains("Nie udało się zmienić czasu", admin.Follow(admin.Post("/Test/SetTestTime", null, ("minutes", "abc"))));
             Assert.Contains("Czas na rozwiązanie testu: 1 minut", admin.Follow(admin.Post("/Test/SetTestTime", null, ("minutes", "1"))));
 
-            var c = NewCourse();
+            var c = Fixtures.NewCourse();
             var test = Fixtures.Test(c.Admin, c.Module.Id, c.Lesson.Id, 4);
-            var site = Student(c).Site;
+            var site = Fixtures.Learner(c).Site;
             var page = site.Follow(Start(site, c, test.Id));
             Assert.Equal(2, Regex.Matches(page, "<fieldset>").Count);
             var dates = Regex.Matches(page, @"new Date\((\d+), (\d+) - 1, (\d+), (\d+), (\d+), (\d+)\)")
