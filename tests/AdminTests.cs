@@ -68,7 +68,7 @@ public class AdminTests
         var response = admin.Post("/Admin/ExportLogsToFile", null, ("FromDate", day.ToString("yyyy-MM-dd")), ("ToDate", day.ToString("yyyy-MM-dd")));
         Assert.Equal(HttpStatusCode.OK, response.StatusCode);
         Assert.Equal("text/csv", response.Content.Headers.ContentType!.MediaType);
-        Assert.EndsWith(".csv", response.Content.Headers.ContentDisposition!.FileName);
+        Assert.Equal($"historia_od_{day:dd-MM-yyyy}_do_{day:dd-MM-yyyy}.csv", response.Content.Headers.ContentDisposition!.FileName);
         var csv = System.Text.Encoding.UTF8.GetString(response.Content.ReadAsByteArrayAsync().Result).TrimStart('\uFEFF');
         Assert.StartsWith("\"ID ucznia\",\"Imię i nazwisko ucznia\",\"Data\",\"Treść\"", csv);
         Assert.Contains($"\"{student.Id}\",\"Jan Eksportowy\",", csv);

@@ -61,14 +61,18 @@ public class ExcelTests
     {
         var admin = Site.Admin();
         Assert.DoesNotContain("Wynik importu", admin.Page("/Excel/ImportUsers"));
-        var (fresh, noMail) = (Site.Unique("xl"), Site.Unique("xl"));
+        var (fresh, noMail, noPassword) = (Site.Unique("xl"), Site.Unique("xl"), Site.Unique("xl"));
         var file = Fill(Template(admin, "Users"), [1, "Anna", "Nowak", fresh, "h", "", fresh + "@lanrevan.local"],
-            [2, "Jan", "Taki", Site.AdminLogin, "h", "", "a@lanrevan.local"], [3, "Ewa", "Bez", noMail, "h", "", null]);
+            [2, "Jan", "Taki", Site.AdminLogin, "h", "", "a@lanrevan.local"], [3, "Ewa", "Bez", noMail, "h", "", null],
+            [4, "Ola", "Druga", fresh, "h", "", "ola@lanrevan.local"], [5, "Olek", "Bez", noPassword, null, "", "olek@lanrevan.local"]);
 
         var page = admin.Upload("/Excel/ImportUsers", "fileToImport", "users.xlsx", file).Content.ReadAsStringAsync().Result;
-        Assert.Contains($"Zarejestrowano: {fresh}", page);
+        Assert.Contains($"Nie zarejestrowano (błąd w innym wierszu): {fresh}, Użytkownik: Anna Nowak", page);
+        Assert.DoesNotContain("Zarejestrowano:", page);
         Assert.Contains($"Login zajęty: {Site.AdminLogin}, Użytkownik: Jan Taki", page);
         Assert.Contains($"Login zajęty: {noMail}", page);
+        Assert.Contains($"Login zajęty: {fresh}, Użytkownik: Ola Druga", page);
+        Assert.Contains($"Login zajęty: {noPassword}", page);
         Assert.Equal(0, Fixtures.Id("SELECT COUNT(*) FROM Users WHERE Login IN (@a, @b)", ("@a", fresh), ("@b", noMail)));
 
         foreach (var (name, content) in new[] { ("users.txt", file), ("broken.xlsx", "nie excel"u8.ToArray()) })
@@ -97,19 +101,24 @@ public class ExcelTests
     [Fact]
     public void Test_import_lists_every_validation_message_and_saves_nothing()
     {
-        var (admin, _, module, lesson) = Fixtures.NewCourse();
+        var (admin, group, module, lesson) = Fixtures.NewCourse();
+        var elsewhere = Fixtures.Lesson(admin, group, Fixtures.Module(admin, group).Id).Name;
         var name = Site.Unique("Test ");
         var file = Fill(Template(admin, "Test"), [name, lesson.Name, module.Name, "P1", "a", "b", "c", "d", 5],
             [name, lesson.Name, module.Name, null, "a", "b", "c", "d", 1],
-            [name + "x", lesson.Name, "Brak modułu", "P3", "a", "b", "c", "d", 1]);
+            [name + "x", lesson.Name, "Brak modułu", "P3", "a", "b", "c", "d", 1],
+            [name + "y", elsewhere, module.Name, "P4", "a", "b", "c", "d", 1]);
 
         var page = ImportTest(admin, file, false);
+        Assert.Contains($"Lekcji \"{elsewhere}\" nie ma w module \"{module.Name}\"!", page);
         Assert.Contains("Sprawdź czy 'Poprawna odpowiedź' w rzędzie 2, jest liczbą całkowitą z przedziału 1-4", page);
         Assert.Contains("Brak treści pytania rzędzie 3, kolumna 4", page);
         Assert.Contains("Modół \"Brak modułu\" nie istnieje!", page);
         Assert.Contains("Testy nie zostały dodane", page);
         Assert.Equal(0, Fixtures.Id("SELECT COUNT(*) FROM Tests WHERE Name LIKE @n", ("@n", name + "%")));
 
+        var xls = admin.Upload("/Excel/ImportTest", "fileToImport", "test.xls", file, ("addToExisting", "false"));
+        Assert.Contains("Błąd podczas konwertowania danych jednego z testów!", WebUtility.HtmlDecode(admin.Follow(xls)));
         var none = admin.Post("/Excel/ImportTest", null, ("addToExisting", "false"));
         Assert.Contains("Wybierz plik", admin.Follow(none));
     }

@@ -39,7 +39,7 @@ public static class Fixtures
     public static (string Name, int Id) Group(Site admin)
     {
         var name = Site.Unique("Grupa ");
-        admin.Post("/Group/AddGroup", null, ("Name", name));
+        admin.Post("/Group/AddGroup", "/Group/AddGroup", ("Name", name));
         return (name, Id("SELECT Id FROM `Groups` WHERE Name = @n", ("@n", name)));
     }
 

@@ -1,3 +1,5 @@
+using System.Net;
+
 namespace Tests;
 
 public class GroupTests
@@ -9,13 +11,16 @@ public class GroupTests
     {
         var sa = Site.Admin();
         var name = Site.Unique("Grupa ");
-        Assert.Contains("Dodano nową grupę " + name, sa.Follow(sa.Post("/Group/AddGroup", null, ("Name", name))));
-        Assert.Contains("już istnieje", sa.Follow(sa.Post("/Group/AddGroup", null, ("Name", name))));
+        Assert.Contains("Dodano nową grupę " + name, sa.Follow(sa.Post("/Group/AddGroup", "/Group/AddGroup", ("Name", name))));
+        Assert.Contains("już istnieje", sa.Follow(sa.Post("/Group/AddGroup", "/Group/AddGroup", ("Name", name))));
         Assert.Equal(1, Named(name));
 
-        Assert.Contains("Grupa została pomyślnie usunięta", sa.Follow(sa.Post("/Group/DeleteGroup", null, ("groupName", name))));
+        // a post without the form's anti-forgery token (from another site) deletes nothing
+        Assert.NotEqual(HttpStatusCode.Redirect, sa.Post("/Group/DeleteGroup", null, ("groupName", name)).StatusCode);
+        Assert.Equal(1, Named(name));
+        Assert.Contains("Grupa została pomyślnie usunięta", sa.Follow(sa.Post("/Group/DeleteGroup", "/Group/List", ("groupName", name))));
         Assert.Equal(0, Named(name));
-        var error = sa.Post("/Group/DeleteGroup", null, ("groupName", name));
+        var error = sa.Post("/Group/DeleteGroup", "/Group/List", ("groupName", name));
         Assert.Contains("Wystąpił błąd podczas usuwania grupy", error.Content.ReadAsStringAsync().Result);
     }
 
@@ -24,9 +29,9 @@ public class GroupTests
     {
         var sa = Site.Admin();
         var (id, other, name) = (Fixtures.Group(sa).Id, Fixtures.Group(sa).Name, Site.Unique("Nowa "));
-        Assert.Equal("/Group/List", sa.Post("/Group/Edit", null, ("Id", $"{id}"), ("Name", name)).Headers.Location!.OriginalString);
+        Assert.Equal("/Group/List", sa.Post("/Group/Edit", $"/Group/Edit?groupId={id}", ("Id", $"{id}"), ("Name", name)).Headers.Location!.OriginalString);
         Assert.Equal(1, Named(name));
-        var clash = sa.Post("/Group/Edit", null, ("Id", $"{id}"), ("Name", other));
+        var clash = sa.Post("/Group/Edit", $"/Group/Edit?groupId={id}", ("Id", $"{id}"), ("Name", other));
         Assert.Contains("Grupa o tej nazwie już istnieje", sa.Follow(clash));
     }
 
@@ -55,10 +60,10 @@ public class GroupTests
         Assert.Contains(login, sa.Page($"/Group/Details?groupId={id}"));
 
         var fields = new[] { ("groupId", $"{id}"), ("studentId", $"{studentId}") };
-        var removed = sa.Follow(sa.Post("/Group/RemoveUser", null, fields));
+        var removed = sa.Follow(sa.Post("/Group/RemoveUser", $"/Group/Details?groupId={id}", fields));
         Assert.Contains("Usunięto studenta z grupy", removed);
         Assert.DoesNotContain(login, removed);
-        Assert.Contains("Nie znaleziono studenta", sa.Follow(sa.Post("/Group/RemoveUser", null, fields)));
+        Assert.Contains("Nie znaleziono studenta", sa.Follow(sa.Post("/Group/RemoveUser", "/Group/AddGroup", fields)));
     }
 
     [Fact]
@@ -72,7 +77,7 @@ public class GroupTests
         Assert.Contains($"value=\"{ticked.Id}\"", page);
         Assert.DoesNotContain($"value=\"{member.Id}\"", page);
 
-        sa.Post("/Group/AddUsers", null, ("Group.Id", $"{id}"), ("Users[0].Id", $"{ticked.Id}"), ("Users[0].IsChecked", "true"),
+        sa.Post("/Group/AddUsers", $"/Group/AddUsers?groupId={id}", ("Group.Id", $"{id}"), ("Users[0].Id", $"{ticked.Id}"), ("Users[0].IsChecked", "true"),
             ("Users[1].Id", $"{unticked.Id}"), ("Users[1].IsChecked", "false"));
         Assert.Equal(1, Fixtures.Id("SELECT COUNT(*) FROM Users WHERE Group_Id = @g AND Id IN (@t, @u)", ("@g", id), ("@t", ticked.Id), ("@u", unticked.Id)));
 

@@ -78,7 +78,6 @@ public class LessonTests
         var (admin, group, module, lesson) = Fixtures.NewCourse(5);
         var student = Fixtures.Student(admin, group);
         var site = Site.As(student.Login, student.Login);
-        site.Page($"/Lesson/GetStudentLessons?moduleId={module.Id}");
         const string Form = "/Lesson/ChangeLessonTimeAvailability";
         string Switch(string on) => admin.Follow(admin.Post(Form, Form, ("availability", on)));
         try
@@ -144,7 +143,7 @@ public class LessonTests
     public void Delete_lesson()
     {
         var (admin, _, _, lesson) = Fixtures.NewCourse();
-        var response = admin.Post("/Lesson/DeleteLesson", null, ("lessonId", lesson.Id.ToString()));
+        var response = admin.Post("/Lesson/DeleteLesson", "/Lesson/GetAllLessons", ("lessonId", lesson.Id.ToString()));
         Assert.Equal("/Module/GetAllModules", response.Headers.Location!.OriginalString);
         Assert.Contains("Lekcja została usunięty", admin.Follow(response));
         Assert.Equal(0, Fixtures.Id("SELECT COUNT(*) FROM Lessons WHERE Id = @i", ("@i", lesson.Id)));
@@ -171,8 +170,9 @@ public class LessonTests
             Assert.Equal(pngs[i], http.GetByteArrayAsync(urls[i]).Result);
         }
 
-        Save("<p>Bez obrazka</p>");
-        Assert.Equal("<p>Bez obrazka</p>", Document(lesson.Id));
+        const string Linked = "<p>Bez obrazka</p><img src=\"http://example.org/obraz.png\">";
+        Save(Linked);
+        Assert.Equal(Linked, Document(lesson.Id));
         Assert.DoesNotContain(urls, url => File.Exists(SftpFile(url)));
     }
 
@@ -209,6 +209,7 @@ public class LessonTests
         Assert.Contains($"<p class=\"error\">Lekcja o nazwie {name} już istnieje</p>", Import());
         var bad = admin.Upload("/Lesson/ImportFromFiles", "Files", "zly.txt", "tekst"u8.ToArray(), ("Module.Id", module.Id.ToString()));
         Assert.Contains("Wystąpił błąd podczas konwertowania lekcji zly: Nieobsługiwany typ pliku", bad.Content.ReadAsStringAsync().Result);
+        Assert.Equal(0, Fixtures.Id("SELECT COUNT(*) FROM Lessons WHERE Module_Id = @m AND Name = 'zly'", ("@m", module.Id)));
         var none = admin.Post("/Lesson/ImportFromFiles", null, ("Module.Id", module.Id.ToString()));
         Assert.Contains("Nie dodano żadnych plik", none.Content.ReadAsStringAsync().Result);
     }

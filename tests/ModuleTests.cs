@@ -19,6 +19,9 @@ public class ModuleTests
         Assert.Contains(group, page);
         Assert.Contains($"/Lesson/GetStudentLessons?moduleId={moduleId}\">{module}", page);
         Assert.DoesNotContain(foreign, page);
+        var loner = Site.Unique("student");
+        Fixtures.Register(sa, "Student", "", loner);
+        Assert.DoesNotContain("GetStudentLessons", Site.As(loner, loner).Page("/Module/GetStudentModules"));
 
         page = sa.Page($"/Module/GetAllGroupModules?groupId={groupId}");
         Assert.Contains($"EditModule?moduleId={moduleId}\"", page);
@@ -51,8 +54,13 @@ public class ModuleTests
         Assert.Contains("Dodano nowy moduł " + loose, sa.Follow(sa.Post("/Module/AddModule", null, ("Name", loose), ("Groups", ""))));
         Assert.Equal(0, Fixtures.Id("SELECT COUNT(*) FROM GroupModules gm JOIN Modules m ON m.Id = gm.ModuleId WHERE m.Name = @n", ("@n", loose)));
 
+        Assert.Contains("Błąd podczas dodawania modułu", sa.Follow(sa.Post("/Module/AddModule", null, ("Name", loose), ("Groups", ""))));
+        Assert.Equal(1, Named(loose));
+
         Assert.Contains("Błąd podczas dodawania modułu", sa.Follow(sa.Post("/Module/AddModule", null, ("Name", module), ("Groups", group))));
-        Assert.Equal(1, Named(module));
+        var other = Fixtures.Group(sa);
+        Assert.Contains("Dodano nowy moduł " + module, sa.Follow(sa.Post("/Module/AddModule", null, ("Name", module), ("Groups", other.Name))));
+        Assert.Equal((1, 1), (Named(module), Joined(moduleId, other.Id)));
     }
 
     [Fact]
@@ -79,10 +87,12 @@ public class ModuleTests
         var second = Fixtures.Lesson(c.Admin, c.Group, c.Module.Id);
         var test = Fixtures.Test(c.Admin, c.Module.Id, second.Id, 1);
         var id = $"{c.Module.Id}";
-        Assert.Contains("Moduł został usunięty", c.Admin.Follow(c.Admin.Post("/Module/DeleteModule", null, ("moduleId", id))));
+        c.Admin.Post("/Module/DeleteModule", null, ("moduleId", id));
+        Assert.Equal(1, Named(c.Module.Name));
+        Assert.Contains("Moduł został usunięty", c.Admin.Follow(c.Admin.Post("/Module/DeleteModule", "/Module/GetAllModules", ("moduleId", id))));
         Assert.Equal(0, Named(c.Module.Name));
         Assert.Equal(0, Fixtures.Id("SELECT COUNT(*) FROM Lessons WHERE Id IN (@a, @b)", ("@a", c.Lesson.Id), ("@b", second.Id))
             + Fixtures.Id("SELECT COUNT(*) FROM Tests WHERE Id = @t", ("@t", test.Id)));
-        Assert.Contains("Wystąpił błąd podczas usuwania modułu", c.Admin.Follow(c.Admin.Post("/Module/DeleteModule", null, ("moduleId", id))));
+        Assert.Contains("Wystąpił błąd podczas usuwania modułu", c.Admin.Follow(c.Admin.Post("/Module/DeleteModule", "/Module/GetAllModules", ("moduleId", id))));
     }
 }

@@ -53,6 +53,7 @@ public class StudentTests
         Assert.Contains(a.Test, solved);
         Assert.Matches($@"{a.Shown[0]}<br />\s+Udzielona odpowiedź: Odpowiedź 1\s", solved);
         Assert.Matches($@"{a.Shown[1]}<br />\s+Udzielona odpowiedź: Odpowiedź 2\s", solved);
+        Assert.Equal(HttpStatusCode.Forbidden, Solved().Student.Get($"/Student/SolvedTest?solvedTestId={a.SolvedId}").StatusCode);
     }
 
     [Fact]
@@ -68,10 +69,12 @@ public class StudentTests
     public void Delete_removes_the_student_with_the_attempts_and_answers_400_for_an_unknown_one()
     {
         var a = Solved();
-        Assert.Equal(HttpStatusCode.OK, a.Admin.Post("/Student/Delete", null, ("studentId", $"{a.StudentId}")).StatusCode);
+        var form = $"/Student/Details?userId={a.StudentId}";
+        Assert.NotEqual(HttpStatusCode.OK, a.Admin.Post("/Student/Delete", null, ("studentId", $"{a.StudentId}")).StatusCode);
+        Assert.Equal(HttpStatusCode.OK, a.Admin.Post("/Student/Delete", form, ("studentId", $"{a.StudentId}")).StatusCode);
         Assert.Equal(0, Fixtures.Id("SELECT COUNT(*) FROM Users WHERE Id = @i", ("@i", a.StudentId)));
 
-        var response = a.Admin.Post("/Student/Delete", null, ("studentId", $"{a.StudentId}"));
+        var response = a.Admin.Post("/Student/Delete", "/Account/ChangePassword", ("studentId", $"{a.StudentId}"));
         Assert.Equal(HttpStatusCode.BadRequest, response.StatusCode);
         Assert.Equal("Nie znaleziono użytkownika!", Encoding.UTF8.GetString(Encoding.Latin1.GetBytes(response.ReasonPhrase!)));
     }

@@ -74,11 +74,11 @@ public class TestTests
         var student = Fixtures.Learner(c);
         Fixtures.Solve(student.Site, c.Module.Id, test.Id, [0]);
 
-        var response = c.Admin.Post("/Test/DeleteTest", null, ("testId", test.Id.ToString()));
+        var response = c.Admin.Post("/Test/DeleteTest", "/Test/GetAllTests", ("testId", test.Id.ToString()));
         Assert.Equal("/Test/GetAllTests", response.Headers.Location?.OriginalString);
         Assert.Contains("Test został usunięty!", c.Admin.Follow(response));
         Assert.Equal(0, Count("SELECT COUNT(*) FROM SolvedTests WHERE Test_Id = @i", test.Id) + Count("SELECT COUNT(*) FROM Tests WHERE Id = @i", test.Id));
-        Assert.Contains("Nie znaleziono testu!", c.Admin.Follow(c.Admin.Post("/Test/DeleteTest", null, ("testId", test.Id.ToString()))));
+        Assert.Contains("Nie znaleziono testu!", c.Admin.Follow(c.Admin.Post("/Test/DeleteTest", "/Test/GetAllTests", ("testId", test.Id.ToString()))));
     }
 
     [Fact]
@@ -99,6 +99,7 @@ public class TestTests
         Assert.Contains("Wynik: 2 / 4", review);
         Assert.Contains("Odpowiedź 1 (poprawna) (wybrana)", review);
         Assert.Contains("Odpowiedź 2 (wybrana)", review);
+        Assert.Equal(HttpStatusCode.Forbidden, Fixtures.Learner(c).Site.Get($"/Test/ReviewSolvedTest?testId={solvedId}").StatusCode);
     }
 
     [Fact]
@@ -126,7 +127,8 @@ public class TestTests
         var test = Fixtures.Test(c.Admin, c.Module.Id, c.Lesson.Id, 1);
         var (site, userId) = Fixtures.Learner(c);
         Start(site, c, test.Id);
-        Fixtures.Scalar("UPDATE SolvedTests SET StartDate = StartDate - INTERVAL 15 HOUR WHERE User_Id = @u", ("@u", userId));
+        // 12.5 hours of Central European time, whatever the server's own zone
+        Fixtures.Scalar("UPDATE SolvedTests SET StartDate = StartDate - INTERVAL 750 MINUTE WHERE User_Id = @u", ("@u", userId));
 
         Assert.Contains("Upłynęło 12 godzin", Refusal(site, c, test.Id));
         Assert.Equal(0, Count("SELECT Result FROM SolvedTests WHERE User_Id = @i AND EndDate IS NOT NULL", userId));
@@ -166,6 +168,7 @@ public class TestTests
                 .Select(m => m.Groups.Values.Skip(1).Select(g => int.Parse(g.Value)).ToArray())
                 .Select(d => new DateTime(d[0], d[1], d[2], d[3], d[4], d[5])).ToList();
             Assert.Equal(TimeSpan.FromMinutes(1), dates[1] - dates[0]);
+            Assert.EndsWith("questionCount=2", Fixtures.Solve(site, c.Module.Id, test.Id, [0], [0]).Sent.Headers.Location!.OriginalString);
         }
         finally
         {

@@ -141,7 +141,7 @@ namespace Core.Controllers
                 return RedirectToAction("ResetPassword", new { result = true });
             }
 
-            return RedirectToAction("Confirmation", user);
+            return RedirectToAction("Confirmation", new { user.Email });
         }
 
         [HttpGet]

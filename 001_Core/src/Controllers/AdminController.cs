@@ -114,7 +114,7 @@ namespace Core.Controllers
                 var user = _studentService.GetUserById(infoLog.UserId);
                 infoLog.UserName = user?.FirstName + ' ' + user?.LastName;
             }
-            string filePath = "historia_od_" + fromDate.ToString("dd:MM:yyyy") + "_do_" + toDate.ToString("dd: MM:yyyy") + ".csv";
+            string filePath = "historia_od_" + fromDate.ToString("dd-MM-yyyy") + "_do_" + toDate.ToString("dd-MM-yyyy") + ".csv";
             _adminService.ExportToCSVFile(usersLogs, filePath);
             // TempData carries the message across the redirect to the GET action.
             TempData["success"] = "Historia pobrana.";

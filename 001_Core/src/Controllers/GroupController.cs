@@ -37,6 +37,7 @@ namespace Core.Controllers
         }
 
         [HttpPost]
+        [ValidateAntiForgeryToken]
         public virtual ActionResult AddGroup(GroupAddGroupViewModel newGroupViewModel)
         {
             var newGroup = _mapper.Map<Group>(newGroupViewModel);
@@ -64,6 +65,7 @@ namespace Core.Controllers
         }
 
         [HttpPost]
+        [ValidateAntiForgeryToken]
         public virtual ActionResult Edit(Group groupEntity)
         {
             // On failure, result=false is sent back to the GET action, which places it in
@@ -118,6 +120,7 @@ namespace Core.Controllers
         }
 
         [HttpPost]
+        [ValidateAntiForgeryToken]
         public virtual ActionResult AddUsers(GroupAddUsersViewModel model)
         {
             var discussedGroup = model.Group;
@@ -133,6 +136,7 @@ namespace Core.Controllers
         }
 
         [HttpPost]
+        [ValidateAntiForgeryToken]
         public virtual ActionResult RemoveUser(int groupId, int studentId)
         {
             // The service supplies a message for both outcomes, and the response type picks the
@@ -147,6 +151,7 @@ namespace Core.Controllers
         }
 
         [HttpPost]
+        [ValidateAntiForgeryToken]
         public virtual ActionResult DeleteGroup(string groupName)
         {
             // The group is identified by its name, not its Id.

@@ -93,7 +93,7 @@ namespace Core.Controllers
             {
                 //check if is already finished
                 int lastLessonRead = _lessonService.GetLastReadLessonIdByModuleIdAndUserId(User.Identity.Name, lesson.Module.Id);
-                if (lesson.Id > lastLessonRead)
+                if (lesson.Id <= lastLessonRead)
                 {
                     ViewBag.AlreadyFinished = true;
                 }
@@ -195,6 +195,7 @@ namespace Core.Controllers
         }
 
         [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult DeleteLesson(int lessonId)
         {
             bool Deleted = _lessonService.DeleteLesson(lessonId);

@@ -41,7 +41,7 @@ namespace Core.Controllers
 
             var viewModel = new ModuleGetStudentModulesViewModel
             {
-                GroupName = group.Name,
+                GroupName = group?.Name,
                 Modules = _mapper.Map<List<ModuleGetModuleViewModel>>(modules)
             };
 
@@ -137,6 +137,7 @@ namespace Core.Controllers
         }
 
         [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult DeleteModule(int moduleId)
         {
             var result = _moduleService.DeleteModule(moduleId);

@@ -49,6 +49,8 @@ namespace Core.Controllers
         public virtual ActionResult SolvedTest(int solvedTestId)
         {
             var solvedTest = _studentService.GetSolvedTestById(solvedTestId);
+            if (User.IsInRole("Student") && solvedTest.User.Login != User.Identity.Name)
+                return new HttpStatusCodeResult(HttpStatusCode.Forbidden);
             var solvedQuestions = _studentService.GetSolvedQuestionsBySolvedTestId(solvedTestId);
 
             var model = new StudentSolvedTestViewModel
@@ -114,6 +116,7 @@ namespace Core.Controllers
 
         [Authorize(Roles = "SuperAdmin")]
         [HttpPost]
+        [ValidateAntiForgeryToken]
         public virtual ActionResult Delete(int studentId)
         {
             string response = _studentService.Delete(studentId);

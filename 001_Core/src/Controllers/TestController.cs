@@ -223,8 +223,8 @@ namespace Core.Controllers
 
             if (result)
                 TempData["error"] = "Wystąpił błąd podczas resetowania podejścia do testu";
-
-            TempData["success"] = "Pomyślnie zresetowano podejście do testu";
+            else
+                TempData["success"] = "Pomyślnie zresetowano podejście do testu";
             return RedirectToAction("Details", "Student", new { userId = user.Id });
         }
 
@@ -295,6 +295,7 @@ namespace Core.Controllers
 
         [Authorize(Roles = nameof(RoleType.SuperAdmin))]
         [HttpPost]
+        [ValidateAntiForgeryToken]
         public virtual ActionResult DeleteTest(int testId)
         {
             string result = _testService.Delete(testId);
@@ -312,6 +313,8 @@ namespace Core.Controllers
         public virtual ActionResult ReviewSolvedTest(int testId)
         {
             var solvedTest = _testService.GetSolvedTest(testId);
+            if (User.IsInRole(nameof(RoleType.Student)) && solvedTest.User.Login != User.Identity.Name)
+                return new HttpStatusCodeResult(System.Net.HttpStatusCode.Forbidden);
 
             var questions = _testService.GetSolvedQuestionsBySolvedTestId(testId);
 

@@ -50,6 +50,7 @@ namespace Core.Infrastructure
             containerBuilder.RegisterType<TestTestSolveViewModelTypeConverter>().AsSelf();
             containerBuilder.RegisterType<SolvedQuestionReviewSolvedTestQuestionTypeConverter>().AsSelf();
             containerBuilder.RegisterType<SolvedTestReviewSolvedTestTypeConverter>().AsSelf();
+            containerBuilder.RegisterType<SolvedTestAccountLoginSolvedTestViewModelTypeConverter>().AsSelf();
 
             // AutoMapper
             containerBuilder.RegisterModule(new AutoMapperModule());

@@ -31,7 +31,7 @@ namespace Core.Services
                     Groups = new List<Group>()
                 };
                 model.User.Login = "superAdmin";
-                model.User.Password = "superAdmin123.";
+                model.User.Password = ConfigurationManager.AppSettings["superAdminPassword"];
                 model.User.Role = "SuperAdmin";
                 model.User.FirstName = "superAdmin";
                 model.User.LastName = "superAdmin";
@@ -132,11 +132,7 @@ namespace Core.Services
                 return false;
             }
             string role = _unitOfWork.UserRepository.GetUserRole(user.Id);
-            var md5CryptoServiceProvider = new MD5CryptoServiceProvider();
-            var bytes = Encoding.UTF8.GetBytes(password);
-            var hash = md5CryptoServiceProvider.ComputeHash(bytes);
-            string hashedPassword = BitConverter.ToString(hash).Replace("-", "");
-            if (hashedPassword != user.Password)
+            if (!PasswordHash.Check(password, user.Password))
             {
                 return false;
             }
@@ -157,11 +153,7 @@ namespace Core.Services
             {
                 return false;
             }
-            var md5CryptoServiceProvider = new MD5CryptoServiceProvider();
-            var bytes = Encoding.UTF8.GetBytes(password);
-            var hash = md5CryptoServiceProvider.ComputeHash(bytes);
-            string newPassword = BitConverter.ToString(hash).Replace("-", "");
-            user.Password = newPassword;
+            user.Password = GetHashedPassword(password);
             user.Token = null;
             _unitOfWork.UserRepository.Update(user);
             var updateError = UpdateDatabase(_unitOfWork);
@@ -221,10 +213,7 @@ namespace Core.Services
 
         public string GetHashedPassword(string password)
         {
-            MD5 md5 = new MD5CryptoServiceProvider();
-            var bytes = System.Text.Encoding.UTF8.GetBytes(password);
-            var hash = md5.ComputeHash(bytes);
-            return BitConverter.ToString(hash).Replace("-", "");
+            return PasswordHash.Hash(password);
         }
 
         private bool ValidateData(User user)

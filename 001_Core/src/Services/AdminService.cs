@@ -1,4 +1,5 @@
 using AutoMapper;
+using Core.Infrastructure;
 using Core.Services.Interfaces;
 using Core.ViewModels.Admin;
 using Data.Enums;
@@ -68,11 +69,7 @@ namespace Core.Services
 
             try
             {
-                MD5CryptoServiceProvider md5CryptoServiceProvider = new MD5CryptoServiceProvider();
-                var bytes = Encoding.UTF8.GetBytes(userModel.Password);
-                var hash = md5CryptoServiceProvider.ComputeHash(bytes);
-                string hashedPassword = BitConverter.ToString(hash).Replace("-", "");
-                user.Password = hashedPassword;
+                user.Password = PasswordHash.Hash(userModel.Password);
                 _unitOfWork.UserRepository.Update(user);
                 _unitOfWork.Commit();
                 return true;
@@ -177,7 +174,7 @@ namespace Core.Services
             //Zawartość 
             foreach (var user in mapperLogs)
             {
-                string data = string.Format("\"{0}\",\"{1}\",\"{2}\",\"{3}\"", user.UserId, user.UserName, user.CreateDate, user.UserLogMessage);
+                string data = string.Format("\"{0}\",\"{1}\",\"{2}\",\"{3}\"", user.UserId, user.UserName?.Replace("\"", "\"\""), user.CreateDate, user.UserLogMessage?.Replace("\"", "\"\""));
                 writer.WriteLine(data);
             }
             response.Write(writer.ToString());

@@ -1,4 +1,5 @@
 using AutoMapper;
+using Core.Infrastructure;
 using Core.Services.Interfaces;
 using Core.Services.Utilities.Excel;
 using Core.Services.Utilities.Excel.User;
@@ -41,7 +42,7 @@ namespace Core.Services
             var dbUsers = new List<User>();
             foreach (var user in users)
             {
-                userVmList.Add(ValidateData(user) ?
+                userVmList.Add(ValidateData(user) && dbUsers.All(x => x.Login != user.Login) ?
                     new ExcelRegisterUsersViewModel
                     {
                         Succeded = true,
@@ -52,6 +53,8 @@ namespace Core.Services
                         Succeded = false,
                         Notfification = $"Login zajęty: {user.Login}, Użytkownik: {user.FirstName} {user.LastName}"
                     });
+
+                if (!userVmList.Last().Succeded) continue;
 
                 var newUser = CreateNewUser(user);
 
@@ -68,6 +71,16 @@ namespace Core.Services
             {
                 _unitOfWork.UserRepository.AddRange(dbUsers);
                 _unitOfWork.Commit();
+            }
+            else
+            {
+                // Nothing is saved, so the rows that passed are reported as not registered too.
+                var notSaved = userVmList.Where(x => x.Succeded).ToList();
+                for (int i = 0; i < notSaved.Count; i++)
+                {
+                    notSaved[i].Succeded = false;
+                    notSaved[i].Notfification = $"Nie zarejestrowano (błąd w innym wierszu): {dbUsers[i].Login}, Użytkownik: {dbUsers[i].FirstName} {dbUsers[i].LastName}";
+                }
             }
 
             return userVmList;
@@ -273,17 +286,13 @@ namespace Core.Services
         }
 
         /// <summary>
-        /// Creates MD5 Hashed password from UTF8 password
+        /// Creates salted PBKDF2 hashed password
         /// </summary>
         /// <param name="password"></param>
-        /// <returns>MD5 hashed password</returns>
+        /// <returns>hashed password</returns>
         private string GetHashedPassword(string password)
         {
-            var md5 = new MD5CryptoServiceProvider();
-            var passwordUtf8 = Encoding.UTF8.GetBytes(password);
-            var passwordMd5 = md5.ComputeHash(passwordUtf8);
-
-            return BitConverter.ToString(passwordMd5).Replace("-", "");
+            return PasswordHash.Hash(password);
         }
 
         /// <summary>
@@ -328,7 +337,9 @@ namespace Core.Services
 
                 var moduleId = moduleExist.Id;
 
-                var previousLessonId =  _unitOfWork.LessonRepository.GetByNameAndModuleId(test.PreviousLecture, moduleId).Id;
+                var previousLessonId =  _unitOfWork.LessonRepository.GetByNameAndModuleId(test.PreviousLecture, moduleId)?.Id;
+                if (previousLessonId == null)
+                    errorList.Add($"Lekcji \"{test.PreviousLecture}\" nie ma w module \"{test.ModuleName}\"!");
                 var isTestScheduledForTheSameModuleLesson = _unitOfWork.TestRepository.GetTestsByName(test.Name).SingleOrDefault(t=>t.Module == moduleExist && t.PreviousLessonId == previousLessonId);
                 if ( isTestScheduledForTheSameModuleLesson != null && !addToExisting)
                 {
@@ -349,7 +360,7 @@ namespace Core.Services
         {
             if (fileToImport != null)
             {
-                if (fileToImport.FileName.Contains(".xlsx") || (fileToImport.FileName.Contains(".xls")))
+                if (fileToImport.FileName.Contains(".xlsx"))
                 {
                     using (var package = new ExcelPackage(fileToImport.InputStream))
                     {

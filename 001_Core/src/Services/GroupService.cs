@@ -138,6 +138,7 @@ namespace Core.Services
         public Group GetStudentGroup(string studentLogin)
         {
             User student = _unitOfWork.UserRepository.GetByLogin(studentLogin);
+            if (student?.Group == null) return null;
             Group group = _unitOfWork.GroupRepository.Get(student.Group.Id);
             return group;
         }

@@ -102,7 +102,7 @@ namespace Core.Services
 
             var userMod = _unitOfWork.UserModuleRepository.GetByUserIdModuleId(userId, moduleId);
 
-            return userMod.LastReadLessonId;
+            return userMod?.LastReadLessonId ?? 0;
         }
 
         public bool DeleteLesson(int lessonId)
@@ -242,7 +242,7 @@ namespace Core.Services
 
             DeleteUnusedImages(images, oldFiles, client);
 
-            var imagesBase64 = images.Where(x => !x.Attributes["src"].Value.Contains("lessons.example"));
+            var imagesBase64 = images.Where(x => x.Attributes["src"].Value.StartsWith("data:"));
 
             foreach (var image in imagesBase64)
             {
@@ -475,7 +475,7 @@ namespace Core.Services
             if (extension != ".docx")
                 return new ServiceResponse<string>(ResponseType.Error, "Nieobsługiwany typ pliku. Należy dodać plik z rozszerzeniem docx");
 
-            var path = Path.Combine(HttpContext.Current.Server.MapPath("~/Content/temp/"), fileName);
+            var path = Path.Combine(HttpContext.Current.Server.MapPath("~/Content/temp/"), Guid.NewGuid() + extension);
 
             if (File.Exists(path)) File.Delete(path);
 
@@ -491,6 +491,7 @@ namespace Core.Services
             string fileContent = "";
 
             var byteArray = File.ReadAllBytes(path);
+            File.Delete(path);
 
             using (MemoryStream mem = new MemoryStream())
             {
@@ -523,8 +524,6 @@ namespace Core.Services
                     }
                 }
             }
-
-            File.Delete(path);
 
             return new ServiceResponse<string>(responseType: ResponseType.Ok, responseContent: fileContent);
         }
@@ -733,11 +732,17 @@ namespace Core.Services
 
             var convertedResponse = ConvertToHtml(file);
             if (convertedResponse.ResponseType == ResponseType.Error)
+            {
+                DeleteLesson(lesson.Id);
                 return new ServiceResponse(ResponseType.Error, $"Wystąpił błąd podczas konwertowania lekcji {fileName}: {convertedResponse.Message}");
+            }
 
             var response = ConvertFromHtmlBase64ImgToHtmlFtpImg(convertedResponse.ResponseContent, addLessonResponse.ResponseContent.Id);
             if (response.ResponseType == ResponseType.Error)
+            {
+                DeleteLesson(lesson.Id);
                 return new ServiceResponse(ResponseType.Error, "Wystąpił błąd podczas zapisywania danych na serwerze plików FTP");
+            }
 
             lesson.LessonsDocument = response.ResponseContent;
 
@@ -813,7 +818,7 @@ namespace Core.Services
                 return null;
             }
 
-            var format = imageInfo.Bitmap.RawFormat;
+            var format = imageFormat;
             var codec = ImageCodecInfo.GetImageDecoders().First(c => c.FormatID == format.Guid);
             var contentTypee = codec.MimeType;
 

@@ -113,6 +113,8 @@ namespace Core.Services
 
                 if (groupExist == null)
                 {
+                    if (_unitOfWork.ModuleRepository.GetByName(moduleName) != null)
+                        return false;
                     var module = new Module()
                     {
                         Name = moduleName,
@@ -131,6 +133,9 @@ namespace Core.Services
                             .FirstOrDefault(m => m.ModuleId == moduleExist.Id);
                         if(moduleGroupsExist != null)
                             return false;
+                        _unitOfWork.GroupModuleRepository.Add(new GroupModule { Group = groupExist, Module = moduleExist });
+                        _unitOfWork.Commit();
+                        return true;
                     }
                     var newModule = new Module()
                     {
@@ -195,6 +200,7 @@ namespace Core.Services
         public List<Module> GetStudentModules(string userLogin)
         {
             var user = _unitOfWork.UserRepository.GetByLogin(userLogin);
+            if (user.Group == null) return new List<Module>();
             var group = _unitOfWork.GroupRepository.Get(user.Group.Id);
             var groupModules = _unitOfWork.GroupModuleRepository.GetAll()
                 .Where(g => g.GroupId == group.Id).ToList();

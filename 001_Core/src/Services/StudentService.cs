@@ -96,7 +96,7 @@ namespace Core.Services
                 }
                 else
                 {
-                    result = ((int)Math.Round((score / (float)solvedTest.Test.Questions.Distinct().Count() * 100))).ToString() + '%';
+                    result = ((int)Math.Round((score / (float)solvedTest.MaxPoints * 100))).ToString() + '%';
                 }
             }
             catch (OverflowException)
@@ -133,7 +133,7 @@ namespace Core.Services
         public string GetPointsEarned(SolvedTest solvedTest)
         {
             int result = solvedTest.Result ?? default(int);
-            string resultString = result.ToString() + '/' + solvedTest.Test.Questions.Distinct().Count().ToString();
+            string resultString = result.ToString() + '/' + solvedTest.MaxPoints.ToString();
             return resultString;
         }
 

@@ -101,9 +101,9 @@ namespace Core.Services
                 if (singleOrDefault != null && singleOrDefault.Test.Id == testId)
                 {
                     // Example: StartDate 08:00 expires once the clock reads later than 20:00 the
-                    // same day.
+                    // same day. StartDate is Central European wall-clock time, and so is the clock.
                     var localSingleOrDefault = singleOrDefault.StartDate.AddHours(12);
-                    var isTimeElapsed = localSingleOrDefault < DateTimeOffset.Now.DateTime;
+                    var isTimeElapsed = localSingleOrDefault < TimeZoneInfo.ConvertTime(DateTimeOffset.Now, TimeZoneInfo.FindSystemTimeZoneById("Central European Standard Time")).DateTime;
                     if (isTimeElapsed)
                     {
                         //Tworzenie zdobytych punktów
@@ -357,6 +357,7 @@ namespace Core.Services
                     var localQuestion = test.Questions
                         .Where(q => q.Id == question.Id)
                         .SingleOrDefault();
+                    if (localQuestion == null) continue;
 
                     // Takes the position of the first checked answer. Example: unchecked, checked,
                     // unchecked gives 2. With none checked the value is Count + 1.
@@ -391,9 +392,8 @@ namespace Core.Services
             DateTime currentDate = TimeZoneInfo.ConvertTime(epoch, windowsTimeZone).DateTime;
 
             solvedTest.EndDate = currentDate;
-            // This counts every question of the test, including those beyond the
-            // NumberOfQuestionsInTest that were shown.
-            solvedTest.MaxPoints = solvedTest.Test.Questions.Count;
+            // Only NumberOfQuestionsInTest questions are drawn, so a larger test can give no more.
+            solvedTest.MaxPoints = Math.Min(solvedTest.Test.Questions.Count, Constants.NumberOfQuestionsInTest);
 
             // The answers are only added here. The Commit below saves them together with the
             // result.

@@ -12,7 +12,8 @@ namespace Data.Models
         public string Login { get; set; }
 
         /// <summary>
-        /// MD5 hash of the password as upper-case hex.
+        /// Salted PBKDF2 hash of the password (Core.Infrastructure.PasswordHash); older accounts keep an
+        /// unsalted MD5 hash as upper-case hex until their password is set again.
         /// </summary>
         public string Password { get; set; }
 

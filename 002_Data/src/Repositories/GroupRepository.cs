@@ -56,7 +56,7 @@ namespace Data.Repositories
 
         public IList<Group> GetByUserId(int userId)
         {
-            var result = Context.Set<Group>().Where(u => u.Id == userId).ToList();
+            var result = Context.Set<Group>().Where(g => g.Users.Any(u => u.Id == userId)).ToList();
             return result;
         }
 
