@@ -1,6 +1,6 @@
 #!/usr/bin/env bash
 # Start (./run.sh [start] [--no-build]) or stop (./run.sh stop) everything the web app needs:
-# MariaDB, an SMTP sink on :587, SFTP (ProFTPD) on :20, fastcgi-mono-server4 on :9000, nginx on :8080.
+# MariaDB, SMTP with STARTTLS on :587, SFTP (ProFTPD) on :20, fastcgi-mono-server4 on :9000, nginx on :8080.
 # Runtime files live in .run/ (git-ignored); MariaDB keeps its data in /var/lib/mysql.
 set -euo pipefail
 cd "$(dirname "$(readlink -f "$0")")"
@@ -37,7 +37,8 @@ PY=/usr/bin/python3  # Debian 12's own 3.11 (has smtpd), not a pyenv python3 on 
 declare -A need=([/usr/bin/mono]=mono-complete [/usr/bin/fastcgi-mono-server4]=mono-fastcgi-server4
   [/usr/sbin/nginx]=nginx-light [/usr/bin/mysqld_safe]=mariadb-server [/usr/sbin/proftpd]=proftpd-core
   [/usr/lib/proftpd/mod_sftp.so]=proftpd-mod-crypto [/usr/bin/openssl]=openssl
-  [/usr/bin/ssh-keygen]=openssh-client [/usr/lib/libgdiplus.so.0]=libgdiplus [/usr/bin/ps]=procps [$PY]=python3)
+  [/usr/bin/ssh-keygen]=openssh-client [/usr/lib/libgdiplus.so.0]=libgdiplus [/usr/bin/ps]=procps [$PY]=python3
+  [/usr/lib/python3/dist-packages/aiosmtpd]=python3-aiosmtpd [/etc/ca-certificates/update.d/mono-keystore]=ca-certificates-mono)
 missing=(); for f in "${!need[@]}"; do [ -e "$f" ] || missing+=("${need[$f]}"); done
 if [ ${#missing[@]} -gt 0 ]; then
   export DEBIAN_FRONTEND=noninteractive
@@ -70,9 +71,45 @@ CREATE OR REPLACE USER 'lanrevan'@'localhost' IDENTIFIED BY 'lanrevan', 'lanreva
 GRANT ALL ON lanrevan.* TO 'lanrevan'@'localhost', 'lanrevan'@'127.0.0.1';
 SQL
 
-# 4. SMTP sink on 127.0.0.1:587 (port fixed in the code); each mail is appended to .run/smtp.log.
+# 4. SMTP on 127.0.0.1:587 (port fixed in the code) with STARTTLS, and AUTH after it for the account of the
+#    settings mailAccount/mailPassword; each mail is appended to .run/smtp.log. Its certificate (for mailHost
+#    localhost: Mono checks no IP names) is trusted on this machine, Mono's store too (ca-certificates-mono's
+#    hook); a new one is untrusted first, as cert-sync does not add and remove in one run.
 if ! alive smtp; then
-  setsid "$PY" -W ignore -u -m smtpd -n -c DebuggingServer 127.0.0.1:587 >>"$RUN/smtp.log" 2>&1 </dev/null &
+  [ -f "$RUN/smtp.key" ] || openssl req -x509 -newkey rsa:2048 -nodes -sha256 -days 3650 -keyout "$RUN/smtp.key" \
+    -out "$RUN/smtp.crt" -subj "/CN=localhost" -addext "subjectAltName=DNS:localhost" -addext "basicConstraints=critical,CA:FALSE" 2>/dev/null
+  TRUSTED=/usr/local/share/ca-certificates/lanrevan-smtp-localhost.crt
+  if ! cmp -s "$RUN/smtp.crt" "$TRUSTED"; then
+    if [ -e "$TRUSTED" ]; then rm "$TRUSTED"; update-ca-certificates >/dev/null; fi
+    cp "$RUN/smtp.crt" "$TRUSTED" && update-ca-certificates >/dev/null
+  fi
+  cat >"$RUN/smtp.py" <<'EOF'
+import ssl, sys, threading, warnings
+from aiosmtpd.controller import Controller
+from aiosmtpd.smtp import AuthResult
+port, cert, key, log, login, password = sys.argv[1:]
+
+class Handler:
+    async def handle_DATA(self, server, session, envelope):
+        with open(log, "a", encoding="utf-8") as f:
+            f.write(envelope.original_content.decode("utf-8", "replace").replace("\r\n", "\n") + "\n----- END OF MESSAGE -----\n")
+        return "250 OK"
+
+def authenticator(server, session, envelope, mechanism, auth_data):
+    ok = (auth_data.login, auth_data.password) == (login.encode(), password.encode())
+    return AuthResult(success=ok, handled=False)  # not handled: a wrong password gets 535
+
+warnings.simplefilter("ignore", DeprecationWarning)
+tls = ssl.create_default_context(ssl.Purpose.CLIENT_AUTH)
+tls.load_cert_chain(cert, key)
+tls.minimum_version = ssl.TLSVersion.TLSv1  # Mono 6.8's SmtpClient offers TLS 1.0 only
+tls.set_ciphers("DEFAULT:@SECLEVEL=0")       # which OpenSSL 3 allows at security level 0 only
+Controller(Handler(), hostname="127.0.0.1", port=int(port), tls_context=tls, require_starttls=True,
+           authenticator=authenticator, auth_required=True).start()
+threading.Event().wait()
+EOF
+  setsid "$PY" -u "$RUN/smtp.py" 587 "$RUN/smtp.crt" "$RUN/smtp.key" "$RUN/smtp.log" egzaminy@lanrevan.local lanrevan \
+    >>"$RUN/smtp.out" 2>&1 </dev/null &
   echo $! >"$RUN/smtp.pid"; wait_port 587 smtp
 fi
 

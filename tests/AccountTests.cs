@@ -1,3 +1,4 @@
+using System.Security.Cryptography;
 using System.Text;
 using System.Text.RegularExpressions;
 
@@ -54,6 +55,12 @@ public class AccountTests
         var id = Fixtures.Id("SELECT Id FROM Users WHERE Login = @l", ("@l", login));
         Assert.Contains("userId=" + id, admin.Follow(response));
         Assert.Equal(group.Id, Fixtures.Id("SELECT Group_Id FROM Users WHERE Id = @i", ("@i", id)));
+
+        // the password is stored salted, not as its MD5; one stored before as MD5 still logs in
+        var md5 = Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes(login)));
+        Assert.NotEqual(md5, Fixtures.Scalar("SELECT Password FROM Users WHERE Id = @i", ("@i", id)));
+        Fixtures.Scalar("UPDATE Users SET Password = @p WHERE Id = @i", ("@p", md5), ("@i", id));
+        Site.As(login, login);
     }
 
     [Fact]
@@ -78,6 +85,7 @@ public class AccountTests
         var student = Fixtures.Student(admin, Fixtures.Group(admin).Name);
         var site = new Site();
         var sent = site.Post("/Account/ResetPassword", "/Account/ResetPassword", ("login", student.Login));
+        Assert.DoesNotContain("Password", sent.Headers.Location!.OriginalString);
         Assert.Contains("s" + new string('*', student.Login.Length - 1) + "@lanrevan.local", site.Follow(sent));
 
         var link = ResetLink(student.Id);
@@ -111,14 +119,13 @@ public class AccountTests
     static void AssertRefused(HttpResponseMessage response) =>
         Assert.Contains("result=False", response.Headers.Location!.OriginalString, StringComparison.OrdinalIgnoreCase);
 
-    /// <summary>The newest reset link mailed to the user, from the SMTP sink's log (base64 bodies).</summary>
+    /// <summary>The newest reset link mailed to the user, from the SMTP server's log (raw mails, base64 bodies).</summary>
     static string ResetLink(int userId)
     {
         string link = null;
-        foreach (var mail in File.ReadAllText(Path.Combine(Site.Root, ".run/smtp.log")).Split("MESSAGE FOLLOWS"))
+        foreach (var mail in File.ReadAllText(Path.Combine(Site.Root, ".run/smtp.log")).Split("----- END OF MESSAGE -----"))
         {
-            var lines = Regex.Matches(mail, "^b'(.*)'$", RegexOptions.Multiline).Select(m => m.Groups[1].Value);
-            var body = string.Concat(lines.SkipWhile(l => l != "").Where(l => Regex.IsMatch(l, "^[A-Za-z0-9+/=]+$")));
+            var body = mail.Split("\n\n", 2).Last().Replace("\n", "");
             try { body = Encoding.UTF8.GetString(Convert.FromBase64String(body)); } catch (FormatException) { continue; }
             var match = Regex.Match(body, $@"href=' ?(http://[^']+/Account/ResetPasswordByUser\?token=\w+&userId={userId})'");
             if (match.Success) link = match.Groups[1].Value;

@@ -74,8 +74,8 @@ public class GroupTests
         var other = Fixtures.Group(sa).Name;
         var (member, ticked, unticked) = (Fixtures.Student(sa, group), Fixtures.Student(sa, other), Fixtures.Student(sa, other));
         var page = sa.Page($"/Group/AddUsers?groupId={id}");
-        Assert.Contains($"value=\"{ticked.Id}\"", page);
-        Assert.DoesNotContain($"value=\"{member.Id}\"", page);
+        Assert.Matches($"Users\\[\\d+\\]\\.Id\" type=\"hidden\" value=\"{ticked.Id}\"", page);
+        Assert.DoesNotMatch($"Users\\[\\d+\\]\\.Id\" type=\"hidden\" value=\"{member.Id}\"", page);
 
         sa.Post("/Group/AddUsers", $"/Group/AddUsers?groupId={id}", ("Group.Id", $"{id}"), ("Users[0].Id", $"{ticked.Id}"), ("Users[0].IsChecked", "true"),
             ("Users[1].Id", $"{unticked.Id}"), ("Users[1].IsChecked", "false"));

@@ -50,7 +50,7 @@ namespace Core.Services
                     mail.BodyEncoding = System.Text.Encoding.UTF8;
                     smtpServer.Port = 587;
                     smtpServer.UseDefaultCredentials = false;
-                    smtpServer.EnableSsl = false;
+                    smtpServer.EnableSsl = true;
                     smtpServer.Credentials = new NetworkCredential(ConfigurationManager.AppSettings["mailAccount"], ConfigurationManager.AppSettings["mailPassword"]);
                     smtpServer.Send(mail);
 
@@ -186,7 +186,7 @@ namespace Core.Services
             mail.BodyEncoding = System.Text.Encoding.UTF8;
             smtpServer.Port = 587;
             smtpServer.UseDefaultCredentials = false;
-            smtpServer.EnableSsl = false;
+            smtpServer.EnableSsl = true;
             smtpServer.Credentials = new NetworkCredential(ConfigurationManager.AppSettings["mailAccount"], ConfigurationManager.AppSettings["mailPassword"]);
             smtpServer.Send(mail);
             SaveToken(user.Id, token);
