@@ -103,7 +103,7 @@ namespace Core.Controllers
                 }
 
                 string userName = HttpContext.User.Identity.Name;
-                List<string> dataList = new List<string>() { lesson.Id.ToString(), lesson.Name.ToString(), lesson.Module.Name.ToString() };
+                List<string> dataList = new List<string>() { lesson.Id.ToString(), lesson.Name, lesson.Module.Name };
                 _adminService.GenerateLog(userName, AdminUserLogsMessageType.Browse, dataList);
             }
             else
@@ -137,7 +137,7 @@ namespace Core.Controllers
 
             Lesson lesson = _lessonService.GetLessonById(lessonId);
 
-            List<string> dataList = new List<string>() { lesson.Id.ToString(), lesson.Name.ToString(), lesson.Module.Name.ToString() };
+            List<string> dataList = new List<string>() { lesson.Id.ToString(), lesson.Name, lesson.Module.Name };
             _adminService.GenerateLog(HttpContext.User.Identity.Name, AdminUserLogsMessageType.Statement, dataList);
 
             return RedirectToAction("GetStudentLessons", "Lesson", new { moduleId = lesson.Module.Id });

@@ -107,8 +107,8 @@ namespace Core.Controllers
 
             List<string> contextParams = new List<string>();
             contextParams.Add(test.PreviousLessonId.ToString());
-            contextParams.Add(test.Module.Name.ToString());
-            contextParams.Add(test.Name.ToString());
+            contextParams.Add(test.Module.Name);
+            contextParams.Add(test.Name);
 
             _adminService.GenerateLog(HttpContext.User.Identity.Name, AdminUserLogsMessageType.Test, contextParams);
             return View(model);

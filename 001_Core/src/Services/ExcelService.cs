@@ -426,7 +426,7 @@ namespace Core.Services
                             #region ReadQuestion
                             if (worksheet.Cells[row, 4].Value == null)
                             {
-                                errorMessage = $"Brak treści pytania rzędzie {row}, kolumna {4}";
+                                errorMessage = $"Brak treści pytania rzędzie {row}, kolumna 4";
                             }
 
                             var questionModel = new QuestionExcelModel
@@ -440,17 +440,17 @@ namespace Core.Services
 
                             if (worksheet.Cells[row, 1].Value == null)
                             {
-                                errorMessage = $"Brak nazwy testu w rzędzie {row}, kolumna {1}";
+                                errorMessage = $"Brak nazwy testu w rzędzie {row}, kolumna 1";
                             }
 
                             if (worksheet.Cells[row, 2].Value == null)
                             {
-                                errorMessage = $"Brak nazwy poprzedzającej lekcji w rzędzie {row}, kolumna {2}";
+                                errorMessage = $"Brak nazwy poprzedzającej lekcji w rzędzie {row}, kolumna 2";
                             }
 
                             if (worksheet.Cells[row, 3].Value == null)
                             {
-                                errorMessage = $"Brak nazwy modułu w rzędzie {row}, kolumna {3}";
+                                errorMessage = $"Brak nazwy modułu w rzędzie {row}, kolumna 3";
                             }
 
                             var existingTest = tests.FirstOrDefault(t =>

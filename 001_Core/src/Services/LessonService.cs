@@ -495,7 +495,7 @@ namespace Core.Services
 
             using (MemoryStream mem = new MemoryStream())
             {
-                mem.Write(byteArray, 0, (int)byteArray.Length);
+                mem.Write(byteArray, 0, byteArray.Length);
 
                 using (WordprocessingDocument wDoc = WordprocessingDocument.Open(mem, true))
                 {

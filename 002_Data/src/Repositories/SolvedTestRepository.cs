@@ -74,7 +74,7 @@ namespace Data.Repositories
 
         public List<SolvedTest> GetByUserIdModuleId(int userId, int moduleId)
         {
-            var results = Context.Set<SolvedTest>().Where(x => x.User.Id == userId & x.Test.Module.Id == moduleId).ToList<SolvedTest>();
+            var results = Context.Set<SolvedTest>().Where(x => x.User.Id == userId & x.Test.Module.Id == moduleId).ToList();
             return results;
         }
     }

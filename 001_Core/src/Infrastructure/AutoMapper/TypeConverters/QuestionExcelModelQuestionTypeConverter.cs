@@ -26,7 +26,7 @@ namespace Core.Infrastructure.AutoMapper.TypeConverters
             {
                 if (answer.IsCorrect)
                 {
-                    question.CorrectAnswer = (int)(byte)(source.Answers.IndexOf(answer) + 1);
+                    question.CorrectAnswer = source.Answers.IndexOf(answer) + 1;
                     break;
                 }
             }
