@@ -66,15 +66,13 @@ namespace Core.Services
             {
                 return false;
             }
-            User newUser = user;
-            newUser.Role = user.Role;
-            newUser.Password = GetHashedPassword(user.Password);
-            _unitOfWork.UserRepository.Add(newUser);
+            user.Password = GetHashedPassword(user.Password);
+            _unitOfWork.UserRepository.Add(user);
 
             if ((user.Role == "Student" || user.Role == "Trainer") && groupName != null)
             {
                 Group group = _unitOfWork.GroupRepository.GetByName(groupName);
-                newUser.Group = group;
+                user.Group = group;
             }
             _unitOfWork.Commit();
             return true;
@@ -131,7 +129,6 @@ namespace Core.Services
             {
                 return false;
             }
-            string role = _unitOfWork.UserRepository.GetUserRole(user.Id);
             if (!PasswordHash.Check(password, user.Password))
             {
                 return false;

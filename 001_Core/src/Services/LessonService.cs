@@ -425,7 +425,7 @@ namespace Core.Services
                 {
                     client.CreateDirectory(dirs);
                 }
-            };
+            }
         }
 
         public bool StudentAcceptReadingLesson(string userName, int lessonId)
@@ -818,8 +818,7 @@ namespace Core.Services
                 return null;
             }
 
-            var format = imageFormat;
-            var codec = ImageCodecInfo.GetImageDecoders().First(c => c.FormatID == format.Guid);
+            var codec = ImageCodecInfo.GetImageDecoders().First(c => c.FormatID == imageFormat.Guid);
             var contentTypee = codec.MimeType;
 
             var imageSource = $"data:{contentTypee};base64,{base64String}";

@@ -22,7 +22,7 @@ namespace Core.Services
             }
             catch (Exception)
             {
-                return "Błąd podczas aktualizacji bazy!"; ;
+                return "Błąd podczas aktualizacji bazy!";
             }
             return String.Empty;
         }

@@ -14,8 +14,6 @@ namespace Core.Infrastructure.AutoMapper.TypeConverters
         /// </summary>
         public IList<Question> Convert(IList<TestSolveQuestionViewModel> source, IList<Question> destination, ResolutionContext context)
         {
-            int i = 0;
-
             // Take plus ToList builds a new list, so callers must use the returned list, not the
             // one passed in.
             if (destination.Count > source.Count)
@@ -23,7 +21,7 @@ namespace Core.Infrastructure.AutoMapper.TypeConverters
                 destination = destination.Take(source.Count).ToList();
             }
 
-            for (; i < source.Count; i++)
+            for (int i = 0; i < source.Count; i++)
             {
                 if (i < destination.Count)
                 {
