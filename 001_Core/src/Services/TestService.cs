@@ -68,20 +68,20 @@ namespace Core.Services
             if (userSolvedTest) return "Nie możesz rozwiązać tego testu ponownie.";
 
             // znajduję w bazie wszystkie nierozwiązane testy, do tego użytkownika
-            var solvedTests = _unitOfWork.SolvedTestRepository.GetUnsolvedByUserId(user.Id);
+            var unsolvedTests = _unitOfWork.SolvedTestRepository.GetUnsolvedByUserId(user.Id);
             // czy nierozwiązane testy istnieją
-            bool existUnsolved = solvedTests.Count != 0;
+            bool existUnsolved = unsolvedTests.Count != 0;
             //czy nierozwiązany test zawiera test na którego się włączyłem
-            bool containsSameTest = solvedTests.Any(x => x.Test.Id == test.Id);
+            bool containsSameTest = unsolvedTests.Any(x => x.Test.Id == test.Id);
             //pobieranie nierozwiązanego testu
-            var singleOrDefault = solvedTests.SingleOrDefault();
+            var unsolvedTest = unsolvedTests.SingleOrDefault();
 
             // The user has an unfinished attempt at a different test, so this one cannot start.
             // The message names the unfinished test.
             if (existUnsolved && !containsSameTest)
             {
-                if (singleOrDefault == null) return "Przed rozpoczęciem kolejnego testu zakończ poprzednio rozpoczęty.";
-                var solvedTestSingle = _unitOfWork.SolvedTestRepository.Get(singleOrDefault.Id);
+                if (unsolvedTest == null) return "Przed rozpoczęciem kolejnego testu zakończ poprzednio rozpoczęty.";
+                var solvedTestSingle = _unitOfWork.SolvedTestRepository.Get(unsolvedTest.Id);
                 var message = "Przed rozpoczęciem kolejnego testu zakończ poprzednio rozpoczęty.";
 
                 var solvedTestName = solvedTestSingle.Test.Name;
@@ -98,12 +98,12 @@ namespace Core.Services
 
                 // The user is resuming their own unfinished attempt. Once 12 hours have passed
                 // since StartDate, it is closed with no answers and 0 points.
-                if (singleOrDefault != null && singleOrDefault.Test.Id == testId)
+                if (unsolvedTest != null && unsolvedTest.Test.Id == testId)
                 {
                     // Example: StartDate 08:00 expires once the clock reads later than 20:00 the
                     // same day. StartDate is Central European wall-clock time, and so is the clock.
-                    var localSingleOrDefault = singleOrDefault.StartDate.AddHours(12);
-                    var isTimeElapsed = localSingleOrDefault < TimeZoneInfo.ConvertTime(DateTimeOffset.Now, TimeZoneInfo.FindSystemTimeZoneById("Central European Standard Time")).DateTime;
+                    var expiryDate = unsolvedTest.StartDate.AddHours(12);
+                    var isTimeElapsed = expiryDate < TimeZoneInfo.ConvertTime(DateTimeOffset.Now, TimeZoneInfo.FindSystemTimeZoneById("Central European Standard Time")).DateTime;
                     if (isTimeElapsed)
                     {
                         //Tworzenie zdobytych punktów
@@ -238,10 +238,10 @@ namespace Core.Services
                 TimeZoneInfo windowsTimeZone = TimeZoneInfo.FindSystemTimeZoneById("Central European Standard Time");
 
                 // Przekonwertuj na czas czytelny dla Windowsa
-                DateTimeOffset epoch = DateTimeOffset.Now;
+                DateTimeOffset now = DateTimeOffset.Now;
                 // Keeps the Central European wall-clock time and drops the offset.
                 // FindSystemTimeZoneById throws if that Windows zone id is absent.
-                DateTime currentDate = TimeZoneInfo.ConvertTime(epoch, windowsTimeZone).DateTime;
+                DateTime currentDate = TimeZoneInfo.ConvertTime(now, windowsTimeZone).DateTime;
                 var solvedTest = new SolvedTest()
                 {
                     User = user,
@@ -388,8 +388,8 @@ namespace Core.Services
             TimeZoneInfo windowsTimeZone = TimeZoneInfo.FindSystemTimeZoneById("Central European Standard Time");
 
             // Przekonwertuj na czas czytelny dla Windowsa
-            DateTimeOffset epoch = DateTimeOffset.Now;
-            DateTime currentDate = TimeZoneInfo.ConvertTime(epoch, windowsTimeZone).DateTime;
+            DateTimeOffset now = DateTimeOffset.Now;
+            DateTime currentDate = TimeZoneInfo.ConvertTime(now, windowsTimeZone).DateTime;
 
             solvedTest.EndDate = currentDate;
             // Only NumberOfQuestionsInTest questions are drawn, so a larger test can give no more.
@@ -408,12 +408,12 @@ namespace Core.Services
         /// Here the stored answer is the last checked position, 1-based, and 0 when none is
         /// checked.
         /// </summary>
-        private void SaveSolvedQuestions(IList<TestSolveQuestionViewModel> question, SolvedTest solvedTest)
+        private void SaveSolvedQuestions(IList<TestSolveQuestionViewModel> questions, SolvedTest solvedTest)
         {
-            var solvedQestions = new List<SolvedQuestion>();
-            if (question != null)
+            var solvedQuestions = new List<SolvedQuestion>();
+            if (questions != null)
             {
-                foreach (var item in question)
+                foreach (var item in questions)
                 {
                     var localQuestion = _unitOfWork.QuestionRepository.Get(item.Id);
 
@@ -426,7 +426,7 @@ namespace Core.Services
                             givenAnswer = i + 1;
                     }
 
-                    solvedQestions.Add(new SolvedQuestion()
+                    solvedQuestions.Add(new SolvedQuestion()
                     {
                         Question = localQuestion,
                         User = user,
@@ -434,7 +434,7 @@ namespace Core.Services
                     });
                 }
 
-                _unitOfWork.SolvedQuestionRepository.AddRange(solvedQestions);
+                _unitOfWork.SolvedQuestionRepository.AddRange(solvedQuestions);
             }
         }
 
