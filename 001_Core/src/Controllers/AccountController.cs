@@ -151,9 +151,9 @@ namespace Core.Controllers
             var splitEmail = email.Split('@');
 
             char firstChar = splitEmail[0][0];
-            string lastChar = string.Concat(Enumerable.Repeat("*", splitEmail[0].Length - 1));
+            string hiddenChars = string.Concat(Enumerable.Repeat("*", splitEmail[0].Length - 1));
 
-            var result = $"{firstChar}{lastChar}@{splitEmail[1]}";
+            var result = $"{firstChar}{hiddenChars}@{splitEmail[1]}";
             return View((object)result);
         }
 

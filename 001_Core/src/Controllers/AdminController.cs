@@ -114,8 +114,8 @@ namespace Core.Controllers
                 var user = _studentService.GetUserById(infoLog.UserId);
                 infoLog.UserName = user?.FirstName + ' ' + user?.LastName;
             }
-            string filePath = "historia_od_" + fromDate.ToString("dd-MM-yyyy") + "_do_" + toDate.ToString("dd-MM-yyyy") + ".csv";
-            _adminService.ExportToCSVFile(usersLogs, filePath);
+            string fileName = "historia_od_" + fromDate.ToString("dd-MM-yyyy") + "_do_" + toDate.ToString("dd-MM-yyyy") + ".csv";
+            _adminService.ExportToCSVFile(usersLogs, fileName);
             // TempData carries the message across the redirect to the GET action.
             TempData["success"] = "Historia pobrana.";
             return RedirectToAction("ExportLogsToFile");

@@ -58,11 +58,11 @@ namespace Core.Controllers
                     // GetUsersFromExcel reads from it.
                     using (ExcelPackage package = new ExcelPackage(fileToImport.InputStream))
                     {
-                        var userSheets = _excelService.GetUsersFromExcel(fileToImport, package);
+                        var users = _excelService.GetUsersFromExcel(fileToImport, package);
                         // Registration runs before the empty check, so an empty sheet returns the
                         // service's results plus the "no account added" row.
-                        resultsArray = _excelService.RegisterFromExcel(userSheets);
-                        if (userSheets.Count == 0)
+                        resultsArray = _excelService.RegisterFromExcel(users);
+                        if (users.Count == 0)
                             resultsArray.Add(new ExcelRegisterUsersViewModel() { Notfification = "Nie dodano żadnego konta", Succeded = false });
                     }
                 }
@@ -88,8 +88,8 @@ namespace Core.Controllers
         public virtual ActionResult DownloadTestsResults(bool? result)
         {
             ViewBag.Result = result;
-            var excelDownloandTestsResults = new ExcelDownloadTestsResultsViewModel() { AllTests = false };
-            return View(excelDownloandTestsResults);
+            var viewModel = new ExcelDownloadTestsResultsViewModel() { AllTests = false };
+            return View(viewModel);
         }
 
         [Authorize(Roles = "SuperAdmin")]

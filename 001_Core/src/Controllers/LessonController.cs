@@ -198,9 +198,9 @@ namespace Core.Controllers
         [ValidateAntiForgeryToken]
         public ActionResult DeleteLesson(int lessonId)
         {
-            bool Deleted = _lessonService.DeleteLesson(lessonId);
+            bool deleted = _lessonService.DeleteLesson(lessonId);
 
-            if (Deleted)
+            if (deleted)
                 TempData["success"] = "Lekcja została usunięty";
             else
                 TempData["error"] = "Wystąpił błąd podczas usuwania lekcji, spróbuj ponownie";

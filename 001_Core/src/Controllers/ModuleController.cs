@@ -69,7 +69,7 @@ namespace Core.Controllers
         public ActionResult GetAllModules(ModuleGetAllModulesViewModel viewModel, AdminGetModulesSortBy? sortBy)
         {
             ViewBag.SortBy = sortBy.GetValueOrDefault();
-            var modules = _moduleService.GelAllModules(viewModel, ViewBag.SortBy);
+            var modules = _moduleService.GetAllModules(viewModel, ViewBag.SortBy);
 
             var count = _moduleService.GetAllModulesCount();
 

@@ -67,7 +67,7 @@ namespace Core.Controllers
         public virtual ActionResult Details(int userId, bool? successfullyChangedPassword)
         {
             var user = _mapper.Map<Data.Models.User, StudentDetailsUserViewModel>(_studentService.GetUserById(userId));
-            ViewModels.Student.Details.StudentDetailsViewModel model = new StudentDetailsViewModel
+            StudentDetailsViewModel model = new StudentDetailsViewModel
             {
                 Student = user
             };

@@ -340,8 +340,8 @@ namespace Core.Services
                 var previousLessonId =  _unitOfWork.LessonRepository.GetByNameAndModuleId(test.PreviousLecture, moduleId)?.Id;
                 if (previousLessonId == null)
                     errorList.Add($"Lekcji \"{test.PreviousLecture}\" nie ma w module \"{test.ModuleName}\"!");
-                var isTestScheduledForTheSameModuleLesson = _unitOfWork.TestRepository.GetTestsByName(test.Name).SingleOrDefault(t=>t.Module == moduleExist && t.PreviousLessonId == previousLessonId);
-                if ( isTestScheduledForTheSameModuleLesson != null && !addToExisting)
+                var scheduledTest = _unitOfWork.TestRepository.GetTestsByName(test.Name).SingleOrDefault(t=>t.Module == moduleExist && t.PreviousLessonId == previousLessonId);
+                if ( scheduledTest != null && !addToExisting)
                 {
                         errorList.Add($"Taki test: \"{test.Name}\" po lekcji: \"{test.PreviousLecture}\" dla modułu: \"{test.ModuleName}\" już istnieje!");
                 }
@@ -534,15 +534,15 @@ namespace Core.Services
 
                 newTest.PreviousLessonId = foundedLesson.Id;
 
-                var hasPreviouslyScheduledTheSameModuleTest = _unitOfWork.TestRepository.GetTestsByName(newTest.Name)
+                var previouslyScheduledTest = _unitOfWork.TestRepository.GetTestsByName(newTest.Name)
                     .FirstOrDefault(t => t.Module == module && t.PreviousLessonId == foundedLesson.Id);
                 
                 
-                if (addToExisting && hasPreviouslyScheduledTheSameModuleTest != null)
+                if (addToExisting && previouslyScheduledTest != null)
                 {
                     foreach (var question in testExcelModel.Questions)
                     {
-                        hasPreviouslyScheduledTheSameModuleTest.Questions.Add(_mapper.Map<QuestionExcelModel, Question>(question));
+                        previouslyScheduledTest.Questions.Add(_mapper.Map<QuestionExcelModel, Question>(question));
                     }
                 }
                 else

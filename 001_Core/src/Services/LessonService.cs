@@ -284,12 +284,12 @@ namespace Core.Services
             if (fileUrl == null || !fileUrl.StartsWith(baseUrl + "/", StringComparison.Ordinal))
                 return;
 
-            var f = fileUrl.Remove(0, baseUrl.Length);
+            var filePath = fileUrl.Remove(0, baseUrl.Length);
 
-            if (f.Split('/', '\\').Any(s => s == ".."))
+            if (filePath.Split('/', '\\').Any(s => s == ".."))
                 return;
 
-            if(client.Exists(f)) client.DeleteFile(f);
+            if(client.Exists(filePath)) client.DeleteFile(filePath);
         }
 
         private string GetExtensionFromImgSrc(string imgSrc)
@@ -511,12 +511,12 @@ namespace Core.Services
 
                     var html = HtmlConverter.ConvertToHtml(wDoc, settings).ToString();
 
-                    var doc2 = new XmlDocument();
+                    var xmlDocument = new XmlDocument();
 
                     try
                     {
-                        doc2.LoadXml(html);
-                        fileContent = doc2.GetElementsByTagName("div")[0].InnerXml;
+                        xmlDocument.LoadXml(html);
+                        fileContent = xmlDocument.GetElementsByTagName("div")[0].InnerXml;
                     }
                     catch (Exception e)
                     {
@@ -605,7 +605,7 @@ namespace Core.Services
             if (moduleLessons.Count == 0)
                 return new ServiceResponse<List<LessonGetStudentLessonsLessonViewModel>>(ResponseType.Error, "Nie znaleziono lekcji w tym module");
 
-            var userModules =
+            var userModule =
                 _unitOfWork.UserModuleRepository.GetByUserIdModuleId(user.Id, moduleId);
 
             var viewModel = new List<LessonGetStudentLessonsLessonViewModel>();
@@ -613,7 +613,7 @@ namespace Core.Services
                 _unitOfWork.TestRepository.GetByModuleId(moduleId)
                 .ToList();
 
-            if (userModules != null && userModules.LastReadLessonId != 0)
+            if (userModule != null && userModule.LastReadLessonId != 0)
             {
                 var lessonViewModel = new LessonGetStudentLessonsLessonViewModel();
 
@@ -622,10 +622,10 @@ namespace Core.Services
                     lessonViewModel = _mapper.Map<LessonGetStudentLessonsLessonViewModel>(moduleLessons[i]);
                     viewModel.Add(lessonViewModel);
 
-                    if (userModules.LastReadLessonId == moduleLessons[i].Id)
+                    if (userModule.LastReadLessonId == moduleLessons[i].Id)
                         viewModel.ForEach(x => x.Done = true);
 
-                    if (userModules.LastReadLessonId == moduleLessons[i].Id && i < moduleLessons.Count - 1)
+                    if (userModule.LastReadLessonId == moduleLessons[i].Id && i < moduleLessons.Count - 1)
                     {
                         var moduleTestsAfter =
                             moduleTests
@@ -667,16 +667,16 @@ namespace Core.Services
                 var lessonViewModel = _mapper.Map<LessonGetStudentLessonsLessonViewModel>(moduleLessons[0]);
                 viewModel.Add(lessonViewModel);
 
-                if (userModules == null)
+                if (userModule == null)
                 {
-                    userModules = new UserModule
+                    userModule = new UserModule
                     {
                         LastReadLessonId = 0,
                         Module = _unitOfWork.ModuleRepository.Get(moduleId),
                         User = user
                     };
 
-                    _unitOfWork.UserModuleRepository.Add(userModules);
+                    _unitOfWork.UserModuleRepository.Add(userModule);
                     _unitOfWork.Commit();
                 }
             }
@@ -819,9 +819,9 @@ namespace Core.Services
             }
 
             var codec = ImageCodecInfo.GetImageDecoders().First(c => c.FormatID == imageFormat.Guid);
-            var contentTypee = codec.MimeType;
+            var mimeType = codec.MimeType;
 
-            var imageSource = $"data:{contentTypee};base64,{base64String}";
+            var imageSource = $"data:{mimeType};base64,{base64String}";
 
             var img = new XElement(Xhtml.img,
                          new XAttribute(NoNamespace.src, imageSource),

@@ -161,7 +161,7 @@ namespace Core.Services
             }
         }
 
-        public List<Module> GelAllModules(ModuleGetAllModulesViewModel model,
+        public List<Module> GetAllModules(ModuleGetAllModulesViewModel model,
             AdminGetModulesSortBy orderBy)
         {
             return _unitOfWork.ModuleRepository.GetAll(orderBy, model.Page

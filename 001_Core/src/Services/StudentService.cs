@@ -22,9 +22,9 @@ namespace Core.Services
 
             foreach (User student in allStudents)
             {
-                string temp = letter.ToLower();
-                string sign = student.LastName.ToLower();
-                if (temp[0].Equals(sign[0]))
+                string lowerLetter = letter.ToLower();
+                string lowerLastName = student.LastName.ToLower();
+                if (lowerLetter[0].Equals(lowerLastName[0]))
                 {
                     students.Add(student);
                 }

@@ -14,7 +14,7 @@ namespace Core.Services.Interfaces
         /// <summary>
         /// Paged, sorted listing; GetAllModulesCount gives the total for paging.
         /// </summary>
-        List<Module> GelAllModules(ModuleGetAllModulesViewModel model, AdminGetModulesSortBy orderBy);
+        List<Module> GetAllModules(ModuleGetAllModulesViewModel model, AdminGetModulesSortBy orderBy);
         int GetAllModulesCount();
         bool DeleteModule(int moduleId);
         /// <summary>

@@ -13,8 +13,8 @@ namespace Core.Infrastructure.AutoMapper.TypeConverters
         /// </summary>
         public TestReviewSolvedTestQuestionViewModel Convert(SolvedQuestion source, TestReviewSolvedTestQuestionViewModel destination, ResolutionContext context)
         {
-            var testReviewSolvedTestAnswerViewModel = new List<TestReviewSolvedTestAnswerViewModel>();
-            testReviewSolvedTestAnswerViewModel.AddRange(new List<TestReviewSolvedTestAnswerViewModel>
+            var answers = new List<TestReviewSolvedTestAnswerViewModel>();
+            answers.AddRange(new List<TestReviewSolvedTestAnswerViewModel>
                 {
                     new TestReviewSolvedTestAnswerViewModel
                     {
@@ -40,19 +40,19 @@ namespace Core.Infrastructure.AutoMapper.TypeConverters
             switch (source.Question.CorrectAnswer)
             {
                 case 1:
-                    testReviewSolvedTestAnswerViewModel[0].IsCorrectAnswer = true;
+                    answers[0].IsCorrectAnswer = true;
                     break;
 
                 case 2:
-                    testReviewSolvedTestAnswerViewModel[1].IsCorrectAnswer = true;
+                    answers[1].IsCorrectAnswer = true;
                     break;
 
                 case 3:
-                    testReviewSolvedTestAnswerViewModel[2].IsCorrectAnswer = true;
+                    answers[2].IsCorrectAnswer = true;
                     break;
 
                 case 4:
-                    testReviewSolvedTestAnswerViewModel[3].IsCorrectAnswer = true;
+                    answers[3].IsCorrectAnswer = true;
                     break;
             }
 
@@ -61,26 +61,26 @@ namespace Core.Infrastructure.AutoMapper.TypeConverters
             switch (source.GivenAnswer)
             {
                 case 1:
-                    testReviewSolvedTestAnswerViewModel[0].IsCheckedAnswer = true;
+                    answers[0].IsCheckedAnswer = true;
                     break;
 
                 case 2:
-                    testReviewSolvedTestAnswerViewModel[1].IsCheckedAnswer = true;
+                    answers[1].IsCheckedAnswer = true;
                     break;
 
                 case 3:
-                    testReviewSolvedTestAnswerViewModel[2].IsCheckedAnswer = true;
+                    answers[2].IsCheckedAnswer = true;
                     break;
 
                 case 4:
-                    testReviewSolvedTestAnswerViewModel[3].IsCheckedAnswer = true;
+                    answers[3].IsCheckedAnswer = true;
                     break;
             }
 
             var viewModel = new TestReviewSolvedTestQuestionViewModel
             {
                 QuestionContent = source.Question.QuestionContent,
-                Answers = testReviewSolvedTestAnswerViewModel
+                Answers = answers
             };
 
             return viewModel;
