@@ -105,9 +105,9 @@ namespace Core.Services
             _unitOfWork.Commit();
         }
 
-        private User FindUser(string UserName)
+        private User FindUser(string userName)
         {
-            return _unitOfWork.UserRepository.GetByLogin(UserName);
+            return _unitOfWork.UserRepository.GetByLogin(userName);
         }
 
         private string CreateMessageLogs(AdminUserLogsMessage userLogMessage, List<string> additionalInfo)
@@ -124,11 +124,11 @@ namespace Core.Services
 
 
 
-        void IAdminService.GenerateLog(string userName, AdminUserLogsMessageType messageTyp, List<string> additionalInfo)
+        void IAdminService.GenerateLog(string userName, AdminUserLogsMessageType messageType, List<string> additionalInfo)
         {
             User user = FindUser(userName);
 
-            switch (messageTyp)
+            switch (messageType)
             {
                 case AdminUserLogsMessageType.Login:
                     SaveRecord(user, CreateMessageLogs(AdminUserLogsMessage.Logowanie_do_systemu, additionalInfo));
@@ -185,7 +185,7 @@ namespace Core.Services
         public IList<AdminGetUserLogViewModel> GetAllUsersLogsFromRange(DateTime fromDate, DateTime toDate)
         {
             toDate = new System.DateTime(toDate.Year, toDate.Month, toDate.Day, 23, 59, 59);
-            var list = _unitOfWork.UserLogsRepository.GetAllUsersLogsFromeRange(fromDate, toDate).ToList();
+            var list = _unitOfWork.UserLogsRepository.GetAllUsersLogsFromRange(fromDate, toDate).ToList();
 
             var mapperLogs = _mapper.Map<List<AdminGetUserLogViewModel>>(list);
 

@@ -372,12 +372,12 @@ namespace Core.Services
                         for (int row = 2; row <= noOfRows; row++)
                         {
                             var errorMessage = string.Empty;
-                            int rowIsEmpty = 0;
+                            int emptyCellCount = 0;
                             for (int i = 1; i < 10; i++)
                                 if (worksheet.Cells[row, i].Value == null)
-                                    rowIsEmpty++;
+                                    emptyCellCount++;
 
-                            if (rowIsEmpty == 9) { break; }
+                            if (emptyCellCount == 9) { break; }
 
                             List<AnswerExcelModel> answers = new List<AnswerExcelModel>();
 

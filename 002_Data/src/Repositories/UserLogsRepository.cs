@@ -33,7 +33,7 @@ namespace Data.Repositories
         /// <summary>
         /// Both bounds are inclusive, so a log stamped exactly at fromDate or toDate is returned.
         /// </summary>
-        public IQueryable<UserLog> GetAllUsersLogsFromeRange(DateTime fromDate, DateTime toDate)
+        public IQueryable<UserLog> GetAllUsersLogsFromRange(DateTime fromDate, DateTime toDate)
         {
             return Context.Set<UserLog>()
                 .Where(s => DateTime.Compare(s.CreateDate, fromDate) >= 0 && DateTime.Compare(s.CreateDate, toDate) <= 0)

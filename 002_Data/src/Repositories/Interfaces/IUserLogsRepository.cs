@@ -16,7 +16,7 @@ namespace Data.Repositories.Interfaces
         /// Returns IQueryable so callers can add filters and paging before the query runs.
         /// </summary>
         IQueryable<UserLog> GetAllInOrder();
-        IQueryable<UserLog> GetAllUsersLogsFromeRange(DateTime fromeDate, DateTime toDate);
+        IQueryable<UserLog> GetAllUsersLogsFromRange(DateTime fromDate, DateTime toDate);
         IQueryable<UserLog> GetAllUsersLogsContainingKeyWords(string word);
     }
 }
