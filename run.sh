@@ -6,7 +6,7 @@ set -euo pipefail
 cd "$(dirname "$(readlink -f "$0")")"
 # Close descriptors inherited from the caller (e.g. a flock's), so the servers started below don't hold them.
 for fd in /proc/$$/fd/*; do fd=${fd##*/}; [ "$fd" -gt 2 ] && eval "exec $fd>&-"; done 2>/dev/null || true
-RUN=$PWD/.run WEB=$PWD/001_Core/src
+RUN=$PWD/.run WEB=$PWD/Core/src
 CMD=start BUILD=1
 for a in "$@"; do
   case $a in start|stop) CMD=$a ;; --no-build) BUILD=0 ;; *) echo "usage: $0 [start|stop] [--no-build]" >&2; exit 2 ;; esac

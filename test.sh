@@ -3,7 +3,7 @@
 # database, runs the HTTP tests against it and stops what it started. Non-zero on any failure.
 set -euo pipefail
 cd "$(dirname "$(readlink -f "$0")")"
-dotnet build 001_Core/src/Core.csproj -nologo -v q
+dotnet build Core/src/Core.csproj -nologo -v q
 trap './run.sh stop' EXIT
 ./run.sh --no-build
 # The first request creates the database from the migrations, and the SuperAdmin, whose data is mailed:
