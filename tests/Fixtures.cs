@@ -4,7 +4,7 @@ using MySqlConnector;
 namespace Tests;
 
 /// <summary>
-/// Data the jobs need, made through the program's own pages as a SuperAdmin would; ids are read
+/// Data the tests need, made through the program's own pages as a SuperAdmin would; ids are read
 /// back from the database.
 /// </summary>
 public static class Fixtures
